@@ -156,7 +156,7 @@ namespace Customizations
             try
             {
                 // removes every patch the other mod added
-                Harmony.UnpatchID(AmmoNumbersGuid);
+                new Harmony(AmmoNumbersGuid).UnpatchAll(AmmoNumbersGuid);
                 Logger.LogWarning("AmmoNumbers is installed too. Everything it did is now part of Customizations, so it has been switched off. You can uninstall AmmoNumbers.");
             }
             catch (System.Exception e)

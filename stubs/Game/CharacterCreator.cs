@@ -1,0 +1,234 @@
+// Stand-in for the game's Edit Character screen: creator, handler, item spawner, dragging, equipper, items, mirrors and copies.
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+public enum CharacterItemType { Eyes, Mouth, Detail }
+
+public partial class CharacterCreator : MonoBehaviour
+{
+    public int playerID = -1;
+    public int portraitID;
+    public PlayerFace currentPlayerFace = new PlayerFace();
+    public GeneralInput.InputType inputType = GeneralInput.InputType.None;
+    public CharacterCreatorNavigation nav;
+
+    // stores a dragged part's offset on the face being edited
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal void SetOffset(Vector2 offset, CharacterItemType itemType, int slotNr)
+    {
+        if (currentPlayerFace == null) return;
+        if (itemType == CharacterItemType.Eyes) currentPlayerFace.eyeOffset = offset;
+        else if (itemType == CharacterItemType.Mouth) currentPlayerFace.mouthOffset = offset;
+        else if (slotNr == 0) currentPlayerFace.detailOffset = offset;
+        else currentPlayerFace.detail2Offset = offset;
+    }
+}
+
+public partial class CharacterCreatorHandler : MonoBehaviour
+{
+    public static CharacterCreatorHandler instance;
+    public PlayerFace[] playerFaces = new PlayerFace[0];
+    public int[] selectedFaceID = new int[4];
+    public PlayerFace[] selectedPlayerFaces = new PlayerFace[4];
+    private readonly HashSet<int> locked = new HashSet<int>();
+
+    private void Awake() { instance = this; }
+
+    public void LockPortrait(int portrait) { locked.Add(portrait); }
+    public void ReleasePortrait(int portrait) { locked.Remove(portrait); }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void SetFacePreset(int faceID, PlayerFace face)
+    {
+        if (faceID < 0 || faceID >= playerFaces.Length) return;
+        playerFaces[faceID] = face;
+        face.SaveFace(faceID.ToString());
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void SelectFace(int playerID, PlayerFace face, int faceID)
+    {
+        if (playerID < 0 || playerID >= selectedPlayerFaces.Length) return;
+        selectedPlayerFaces[playerID] = face;
+        selectedFaceID[playerID] = faceID;
+    }
+}
+
+public partial class CharacterCreatorButtonSpawner : MonoBehaviour
+{
+    // the tile every item button is copied from
+    public GameObject sourceButton;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void OpenMenu(int id)
+    {
+        CharacterItemType target = id == 0 ? CharacterItemType.Eyes : id == 1 ? CharacterItemType.Mouth : CharacterItemType.Detail;
+        OpenMenu(target, id == 3 ? 1 : 0);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void OpenMenu(CharacterItemType target, int slotNr)
+    {
+        Transform items = transform.Find("Canvas/Items");
+        if (items == null) return;
+        for (int i = items.childCount - 1; i >= 0; i--)
+        {
+            GameObject tile = items.GetChild(i).gameObject;
+            if (tile != sourceButton) Destroy(tile);
+        }
+    }
+}
+
+public partial class CharacterCreatorDragging : MonoBehaviour
+{
+    private Transform draggedObject;
+    private Vector2 lastMouse;
+    private CharacterCreator creator;
+
+    private void Awake() { creator = GetComponentInParent<CharacterCreator>(); }
+    private void Update() { DoMouse(); }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void DoMouse()
+    {
+        if (MainCam.instance == null || MainCam.instance.cam == null) return;
+        Vector2 mouse = MainCam.instance.cam.ScreenToWorldPoint(Input.mousePosition);
+        if (Input.GetKeyDown(KeyCode.Mouse0))
+        {
+            float best = 1.5f;
+            draggedObject = null;
+            foreach (Transform part in transform)
+            {
+                float d = Vector2.Distance(mouse, part.position);
+                if (d < best) { best = d; draggedObject = part; }
+            }
+        }
+        if (draggedObject != null && !Input.GetKey(KeyCode.Mouse0))
+        {
+            CharacterItem item = draggedObject.GetComponent<CharacterItem>();
+            if (item != null && creator != null) creator.SetOffset((Vector2)draggedObject.localPosition - item.offset, item.itemType, item.SlotNr);
+            draggedObject = null;
+        }
+        else if (draggedObject != null)
+        {
+            draggedObject.position += (Vector3)(mouse - lastMouse);
+            // the game keeps a part within 4.5 of the face's middle
+            draggedObject.localPosition = Vector2.ClampMagnitude(draggedObject.localPosition, 4.5f);
+        }
+        lastMouse = mouse;
+    }
+}
+
+public partial class CharacterCreatorItemEquipper : MonoBehaviour
+{
+    // where the parts go
+    public GameObject itemParent;
+    public float scaleM = 1f;
+#pragma warning disable CS0169 // wired up with the editor's scene
+    private CharacterCreator creator;
+#pragma warning restore CS0169
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void EquipFace(PlayerFace face)
+    {
+        if (face == null) return;
+        Equip(CharacterItemType.Eyes, 0, face.eyeID, face.eyeOffset);
+        Equip(CharacterItemType.Mouth, 0, face.mouthID, face.mouthOffset);
+        Equip(CharacterItemType.Detail, 0, face.detailID, face.detailOffset);
+        Equip(CharacterItemType.Detail, 1, face.detail2ID, face.detail2Offset);
+    }
+
+    public void SpawnPlayerFace(PlayerFace face) { EquipFace(face); }
+
+    // puts one part on, replacing the part in the same slot
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Equip(CharacterItemType itemType, int slotNr, int itemID, Vector2 offset)
+    {
+        Transform parent = (itemParent != null ? itemParent : gameObject).transform;
+        for (int i = parent.childCount - 1; i >= 0; i--)
+        {
+            CharacterItem old = parent.GetChild(i).GetComponent<CharacterItem>();
+            if (old != null && old.itemType == itemType && old.SlotNr == slotNr) DestroyImmediate(old.gameObject);
+        }
+        CharacterItem source = CharacterCreatorItemLoader.instance != null ? CharacterCreatorItemLoader.instance.Get(itemType, itemID) : null;
+        if (source == null) return;
+        CharacterItem item = Instantiate(source, parent, false);
+        item.SetSlot(itemType, slotNr);
+        item.transform.localPosition = (item.offset + offset) * scaleM;
+        item.transform.localScale = Vector3.one * item.scale * scaleM;
+    }
+}
+
+public partial class CharacterCreatorItemLoader : MonoBehaviour
+{
+    public static CharacterCreatorItemLoader instance;
+    public CharacterItem[] eyes = new CharacterItem[0];
+    public CharacterItem[] mouths = new CharacterItem[0];
+    public CharacterItem[] accessories = new CharacterItem[0];
+    private void Awake() { instance = this; }
+
+    public CharacterItem Get(CharacterItemType type, int id)
+    {
+        CharacterItem[] list = type == CharacterItemType.Eyes ? eyes : type == CharacterItemType.Mouth ? mouths : accessories;
+        return id >= 0 && id < list.Length ? list[id] : null;
+    }
+}
+
+public partial class CharacterItem : MonoBehaviour
+{
+    public CharacterItemType itemType;
+    public Vector2 offset;
+    public float scale = 1f;
+    private int slotNr;
+    internal int SlotNr => slotNr;
+    internal void SetSlot(CharacterItemType type, int slot) { itemType = type; slotNr = slot; }
+}
+
+// keeps a mirrored copy of a part facing the other way
+public partial class CharacterItemMirror : MonoBehaviour
+{
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void Update()
+    {
+        Vector3 s = transform.localScale;
+        if (transform.parent != null && transform.parent.localScale.x < 0f && s.x > 0f) transform.localScale = new Vector3(-s.x, s.y, s.z);
+        transform.localRotation = Quaternion.identity;
+    }
+}
+
+// a smaller copy of the face: its children follow the target's children
+public partial class CopyChildren : MonoBehaviour
+{
+    public GameObject target;
+    private void Update() { DoUpdate(); }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void DoUpdate()
+    {
+        if (target == null) return;
+        for (int i = transform.childCount - 1; i >= 0; i--) DestroyImmediate(transform.GetChild(i).gameObject);
+        foreach (Transform child in target.transform)
+        {
+            GameObject copy = Instantiate(child.gameObject, transform, false);
+            copy.name = child.name;
+        }
+    }
+}
+
+public partial class CharacterCreatorNavigation : MonoBehaviour
+{
+    public int x, y;
+}
+
+public partial class CharacterCreatorPortrait : MonoBehaviour
+{
+    public int playerId = -1;
+}
+
+public partial class CharacterItemButton : MonoBehaviour
+{
+    public CharacterItemType itemType;
+    public int itemID;
+    public int slotNr;
+}

@@ -1,0 +1,67 @@
+// Stand-in for UnityEngine: Canvas, CanvasGroup, CanvasRenderer, RenderMode, RectTransformUtility.
+using System;
+
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+
+    [RequireComponent(typeof(RectTransform))]
+    public partial class Canvas : Behaviour
+    {
+        public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
+        public Camera worldCamera;
+        public bool overrideSorting;
+        public int sortingOrder;
+        public int sortingLayerID;
+        public float planeDistance = 100f;
+        public float scaleFactor = 1f;
+        public string sortingLayerName { get { return SortingLayer.IDToName(sortingLayerID); } set { sortingLayerID = SortingLayer.NameToID(value); } }
+
+        public bool isRootCanvas { get { for (Transform t = transform.parent; t != null; t = t.parent) if (t.GetComponent<Canvas>() != null) return false; return true; } }
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas top = this;
+                for (Transform t = transform.parent; t != null; t = t.parent) { Canvas c = t.GetComponent<Canvas>(); if (c != null) top = c; }
+                return top;
+            }
+        }
+
+        public static event Action willRenderCanvases;
+        // Layout and canvas updates run here.
+        public static void ForceUpdateCanvases() { willRenderCanvases?.Invoke(); }
+    }
+
+    public partial class CanvasGroup : Behaviour
+    {
+        public float alpha = 1f;
+        public bool interactable = true;
+        public bool blocksRaycasts = true;
+        public bool ignoreParentGroups;
+    }
+
+    public partial class CanvasRenderer : Component { }
+
+    public static partial class RectTransformUtility
+    {
+        // Where a screen point falls on the rect's plane, in its local space; a null camera means an overlay canvas.
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = Vector2.zero;
+            Ray ray = cam == null ? new Ray(new Vector3(screenPoint.x, screenPoint.y, -1000f), Vector3.forward) : cam.ScreenPointToRay(screenPoint);
+            Vector3 normal = rect.rotation * Vector3.back;
+            float denom = Vector3.Dot(normal, ray.direction);
+            if (Math.Abs(denom) < 1e-6f) return false;
+            float d = Vector3.Dot(rect.position - ray.origin, normal) / denom;
+            localPoint = rect.InverseTransformPoint(ray.GetPoint(d));
+            return true;
+        }
+
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+            => ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 p) && rect.rect.Contains(p);
+
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
+    }
+}
