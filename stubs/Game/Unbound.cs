@@ -51,10 +51,24 @@ namespace UnboundLib
 
     public partial class ModMenu
     {
+        private static GameObject options;
         public string Name;
         public UnityAction ButtonAction;
         public Action<GameObject> GuiAction;
         public bool ShowInPauseMenu;
+        public GameObject Page;
+
+        // A click on the mod's entry in the options menu: a fresh page under the options canvas, filled by the mod's builder.
+        public GameObject Open()
+        {
+            if (options == null) options = new GameObject("MODS", typeof(RectTransform), typeof(Canvas));
+            if (Page != null) UnityEngine.Object.DestroyImmediate(Page);
+            Page = new GameObject(Name, typeof(RectTransform));
+            Page.transform.SetParent(options.transform, false);
+            ButtonAction?.Invoke();
+            GuiAction?.Invoke(Page);
+            return Page;
+        }
     }
 
     public static partial class NetworkingManager
