@@ -62,6 +62,15 @@ public partial class HealthBar : MonoBehaviour
 {
     public Image hp;
     public Image white;
+
+    // The fill shows the health at once; the white part behind it follows slowly.
+    private void Update()
+    {
+        CharacterData data = GetComponentInParent<CharacterData>();
+        if (data == null || hp == null) return;
+        hp.fillAmount = data.health / Mathf.Max(1f, data.maxHealth);
+        if (white != null) white.fillAmount = Mathf.MoveTowards(white.fillAmount, hp.fillAmount, Time.deltaTime);
+    }
 }
 
 public partial class PlayerSkin : MonoBehaviour
@@ -102,4 +111,17 @@ public partial class Holdable : MonoBehaviour { }
 public partial class Holding : MonoBehaviour
 {
     public Holdable holdable;
+    private Vector3 offset;
+
+    // The held gun leaves the player's tree (a scene root of its own) and follows the player.
+    private void Start()
+    {
+        if (holdable == null) return;
+        offset = holdable.transform.position - transform.position;
+        holdable.transform.SetParent(null, true);
+    }
+
+    private void Update() { if (holdable != null) holdable.transform.position = transform.position + offset; }
+
+    private void OnDestroy() { if (holdable != null) Destroy(holdable.gameObject); }
 }
