@@ -22,9 +22,12 @@ namespace Tests
                 "HideBlocks = false", "NumberUpDown = 1.5", "CountDownStep = 0.06", "CopiedAmmoNumbersSettings = 1" })
                 Assert.Contains(line, cfg);
 
-            // a later run, with the old mod installed, copies nothing even after its file changed, and switches it off
+            // a later run, with the old mod installed, copies nothing even after its file changed, and switches it off:
+            // in a round its label is not there, this plug-in's number is
             File.WriteAllText(old, File.ReadAllText(old).Replace("TextScale = 2.2", "TextScale = 3"));
-            output = Example.Run(root, "quit\n", "AmmoNumbers");
+            output = Example.Run(root, "round 2\nframes 2\nshow AmmoNumbers.Label\nshow AmmoNumber\nquit\n", "AmmoNumbers");
+            Assert.Contains("(no object named AmmoNumbers.Label)", output);
+            Assert.Contains("Customizations.AmmoNumbers/AmmoNumber world=", output);
             Assert.DoesNotContain("Copied your", output);
             Assert.Contains("[Warning:Customizations] AmmoNumbers is installed too.", output);
             Assert.Contains("TextScale = 2.2", Example.Config(root));
