@@ -13,6 +13,12 @@ public partial class CharacterCreator : MonoBehaviour
     public GeneralInput.InputType inputType = GeneralInput.InputType.None;
     public CharacterCreatorNavigation nav;
 
+    // DONE: the face goes into its preset slot and the screen closes
+    public void Finish()
+    {
+        if (CharacterCreatorHandler.instance != null) CharacterCreatorHandler.instance.EndCustomization(this, true);
+    }
+
     // stores a dragged part's offset on the face being edited
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal void SetOffset(Vector2 offset, CharacterItemType itemType, int slotNr)
@@ -29,7 +35,7 @@ public partial class CharacterCreatorHandler : MonoBehaviour
 {
     public static CharacterCreatorHandler instance;
     public PlayerFace[] playerFaces = new PlayerFace[0];
-    public int[] selectedFaceID = new int[4];
+    public int[] selectedFaceID = { 0, 1, 2, 3 };
     public PlayerFace[] selectedPlayerFaces = new PlayerFace[4];
     private readonly HashSet<int> locked = new HashSet<int>();
 
@@ -37,6 +43,36 @@ public partial class CharacterCreatorHandler : MonoBehaviour
 
     public void LockPortrait(int portrait) { locked.Add(portrait); }
     public void ReleasePortrait(int portrait) { locked.Remove(portrait); }
+
+    // Opens local player p's creator (child p) on a copy of the face that player has selected.
+    public void EditCharacter(int p)
+    {
+        if (p < 0 || p >= transform.childCount || p >= selectedFaceID.Length) return;
+        CharacterCreator c = transform.GetChild(p).GetComponent<CharacterCreator>();
+        if (c.gameObject.activeSelf) return;
+        c.playerID = p;
+        c.portraitID = Mathf.Clamp(selectedFaceID[p], 0, playerFaces.Length - 1);
+        LockPortrait(c.portraitID);
+        c.currentPlayerFace = PlayerFace.CopyFace(playerFaces[c.portraitID]);
+        c.inputType = GeneralInput.InputType.Keyboard;
+        c.gameObject.SetActive(true);
+        c.transform.Find("Faces").GetComponent<CharacterCreatorItemEquipper>().EquipFace(c.currentPlayerFace);
+        c.GetComponent<CharacterCreatorButtonSpawner>().OpenMenu(0);
+    }
+
+    // Closes a creator; with keep (DONE) its face goes into its preset slot and is selected first.
+    public void EndCustomization(CharacterCreator c, bool keep)
+    {
+        if (c == null || !c.gameObject.activeSelf) return;
+        if (keep)
+        {
+            SetFacePreset(c.portraitID, c.currentPlayerFace);
+            SelectFace(c.playerID, c.currentPlayerFace, c.portraitID);
+        }
+        ReleasePortrait(c.portraitID);
+        c.inputType = GeneralInput.InputType.None;
+        c.gameObject.SetActive(false);
+    }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void SetFacePreset(int faceID, PlayerFace face)
@@ -57,8 +93,10 @@ public partial class CharacterCreatorHandler : MonoBehaviour
 
 public partial class CharacterCreatorButtonSpawner : MonoBehaviour
 {
-    // the tile every item button is copied from
+    // the tile every item button is copied from (kept inactive in the grid)
     public GameObject sourceButton;
+    // how many tiles this spawner has made
+    public int built;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void OpenMenu(int id)
@@ -67,15 +105,58 @@ public partial class CharacterCreatorButtonSpawner : MonoBehaviour
         OpenMenu(target, id == 3 ? 1 : 0);
     }
 
+    // Fills the grid with one tile for each item of the section; a click on a tile puts its item on.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void OpenMenu(CharacterItemType target, int slotNr)
     {
         Transform items = transform.Find("Canvas/Items");
-        if (items == null) return;
+        if (items == null || sourceButton == null || CharacterCreatorItemLoader.instance == null) return;
         for (int i = items.childCount - 1; i >= 0; i--)
         {
             GameObject tile = items.GetChild(i).gameObject;
             if (tile != sourceButton) Destroy(tile);
+        }
+        CharacterItem[] list = CharacterCreatorItemLoader.instance.List(target);
+        for (int i = 0; i < list.Length; i++)
+        {
+            GameObject tile = Instantiate(sourceButton, items, false);
+            tile.name = list[i].name;
+            CharacterItemButton ib = tile.GetComponent<CharacterItemButton>();
+            ib.itemType = target;
+            ib.slotNr = slotNr;
+            ib.itemID = i;
+            Transform icon = Instantiate(list[i], tile.transform.Find("ItemParent"), false).transform;
+            icon.localPosition = Vector3.zero;
+            icon.localScale = Vector3.one * 12f;
+            int id = i;
+            tile.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => Pick(target, slotNr, id));
+            tile.SetActive(true);
+            built++;
+        }
+    }
+
+    private void Pick(CharacterItemType type, int slotNr, int id)
+    {
+        CharacterCreator c = GetComponent<CharacterCreator>();
+        PlayerFace f = c.currentPlayerFace;
+        if (f == null) return;
+        f.SetPart(type, slotNr, id);
+        transform.Find("Faces").GetComponent<CharacterCreatorItemEquipper>().Equip(type, slotNr, id, f.OffsetOf(type, slotNr));
+    }
+
+    // the dot marks the tile whose item the face wears
+    private void Update()
+    {
+        Transform items = transform.Find("Canvas/Items");
+        PlayerFace f = GetComponent<CharacterCreator>().currentPlayerFace;
+        if (items == null || f == null) return;
+        foreach (Transform t in items)
+        {
+            CharacterItemButton ib = t.GetComponent<CharacterItemButton>();
+            Transform dot = t.Find("SelectedDot");
+            if (t.gameObject == sourceButton || ib == null || dot == null) continue;
+            bool on = f.PartOf(ib.itemType, ib.slotNr) == ib.itemID;
+            if (dot.gameObject.activeSelf != on) dot.gameObject.SetActive(on);
         }
     }
 }
@@ -125,9 +206,9 @@ public partial class CharacterCreatorItemEquipper : MonoBehaviour
     // where the parts go
     public GameObject itemParent;
     public float scaleM = 1f;
-#pragma warning disable CS0169 // wired up with the editor's scene
+    // wired up in the editor's scene; null on equippers made at runtime
     private CharacterCreator creator;
-#pragma warning restore CS0169
+    internal void Wire(CharacterCreator c) { creator = c; }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void EquipFace(PlayerFace face)
@@ -168,9 +249,11 @@ public partial class CharacterCreatorItemLoader : MonoBehaviour
     public CharacterItem[] accessories = new CharacterItem[0];
     private void Awake() { instance = this; }
 
+    public CharacterItem[] List(CharacterItemType type) => type == CharacterItemType.Eyes ? eyes : type == CharacterItemType.Mouth ? mouths : accessories;
+
     public CharacterItem Get(CharacterItemType type, int id)
     {
-        CharacterItem[] list = type == CharacterItemType.Eyes ? eyes : type == CharacterItemType.Mouth ? mouths : accessories;
+        CharacterItem[] list = List(type);
         return id >= 0 && id < list.Length ? list[id] : null;
     }
 }
@@ -184,6 +267,9 @@ public partial class CharacterItem : MonoBehaviour
     internal int SlotNr => slotNr;
     internal void SetSlot(CharacterItemType type, int slot) { itemType = type; slotNr = slot; }
 }
+
+// a part that is the player's body shape rather than a face part
+public partial class BodyCharacterItem : MonoBehaviour { }
 
 // keeps a mirrored copy of a part facing the other way
 public partial class CharacterItemMirror : MonoBehaviour

@@ -40,4 +40,15 @@ public partial class PlayerFace
         return new PlayerFace { eyeID = eyeID, eyeOffset = eyeOffset, mouthID = mouthID, mouthOffset = mouthOffset,
             detailID = detailID, detailOffset = detailOffset, detail2ID = detail2ID, detail2Offset = detail2Offset };
     }
+
+    // a part's item id and offset by type and slot, as the editor reads and sets them
+    internal int PartOf(CharacterItemType type, int slot) => type == CharacterItemType.Eyes ? eyeID : type == CharacterItemType.Mouth ? mouthID : slot == 0 ? detailID : detail2ID;
+    internal Vector2 OffsetOf(CharacterItemType type, int slot) => type == CharacterItemType.Eyes ? eyeOffset : type == CharacterItemType.Mouth ? mouthOffset : slot == 0 ? detailOffset : detail2Offset;
+    internal void SetPart(CharacterItemType type, int slot, int id)
+    {
+        if (type == CharacterItemType.Eyes) eyeID = id;
+        else if (type == CharacterItemType.Mouth) mouthID = id;
+        else if (slot == 0) detailID = id;
+        else detail2ID = id;
+    }
 }

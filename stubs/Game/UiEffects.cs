@@ -63,3 +63,14 @@ public partial class MainCam : MonoBehaviour
     public Camera cam;
     private void Awake() { instance = this; if (cam == null) cam = GetComponent<Camera>(); }
 }
+
+// the game's localised label: writes its text into the label below it whenever it is enabled
+public partial class LocalizedText : MonoBehaviour
+{
+    public string text = "";
+    private void OnEnable()
+    {
+        TMPro.TMP_Text label = GetComponentInChildren<TMPro.TMP_Text>(true);
+        if (label != null) label.text = text;
+    }
+}

@@ -29,8 +29,42 @@ namespace UnityEngine
         }
 
         public static event Action willRenderCanvases;
-        // Layout and canvas updates run here.
-        public static void ForceUpdateCanvases() { willRenderCanvases?.Invoke(); }
+        public static void ForceUpdateCanvases() { UpdateCanvases(); }
+
+        // The engine's canvas pass: root canvases placed on the screen or before their camera, then the layout groups.
+        internal static void UpdateCanvases()
+        {
+            foreach (Canvas c in FindObjectsOfType<Canvas>()) if (c.enabled && c.isRootCanvas) c.Place();
+            UI.LayoutRebuilder.LayoutAll(null);
+            willRenderCanvases?.Invoke();
+        }
+
+        private void Place()
+        {
+            if (renderMode == RenderMode.WorldSpace || !(transform is RectTransform rt)) return;
+            float k = scaleFactor > 0f ? scaleFactor : 1f;
+            rt.anchorMin = rt.anchorMax = Vector2.zero;
+            rt.pivot = new Vector2(0.5f, 0.5f);
+            rt.sizeDelta = new Vector2(Screen.width / k, Screen.height / k);
+            Camera cam = renderMode == RenderMode.ScreenSpaceCamera ? worldCamera : null;
+            float s = k;
+            if (cam == null)
+            {
+                // overlay: one unit a pixel, the origin at the screen's bottom-left corner
+                rt.rotation = Quaternion.identity;
+                rt.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+            }
+            else
+            {
+                // camera: the plane planeDistance before the camera, exactly filling its view
+                float h = cam.orthographic ? 2f * cam.orthographicSize : 2f * planeDistance * (float)Math.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
+                s = h / Screen.height * k;
+                rt.rotation = cam.transform.rotation;
+                rt.position = cam.transform.position + cam.transform.forward * planeDistance;
+            }
+            Vector3 ps = rt.parent != null ? rt.parent.lossyScale : Vector3.one;
+            rt.localScale = new Vector3(s / ps.x, s / ps.y, s / ps.z);
+        }
     }
 
     public partial class CanvasGroup : Behaviour
@@ -49,6 +83,9 @@ namespace UnityEngine
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {
             localPoint = Vector2.zero;
+            // a rect scaled to nothing has no area to hit
+            Vector3 ls = rect.lossyScale;
+            if (Math.Abs(ls.x) < 1e-6f || Math.Abs(ls.y) < 1e-6f) return false;
             Ray ray = cam == null ? new Ray(new Vector3(screenPoint.x, screenPoint.y, -1000f), Vector3.forward) : cam.ScreenPointToRay(screenPoint);
             Vector3 normal = rect.rotation * Vector3.back;
             float denom = Vector3.Dot(normal, ray.direction);

@@ -10,15 +10,18 @@ namespace UnityEngine
         // File where PlayerPrefs persist (one "key<TAB>value" a line); set before anything reads a pref.
         public static string PrefsPath;
 
-        // One engine frame: time, pending Start calls, Update, LateUpdate, then the end-of-frame destroys.
+        // One engine frame: time, pending Start calls, canvases and pointer events, Update, LateUpdate, canvases, then the end-of-frame destroys.
         public static void Frame(float dt)
         {
             Time.Advance(dt);
             MonoBehaviour[] all = Engine.behaviours.ToArray();
             foreach (MonoBehaviour b in all)
                 if (!b.started && b.awoken && Engine.Running(b)) { b.started = true; Engine.Send(b, "Start"); }
+            Canvas.UpdateCanvases();
+            EventSystems.EventSystem.Process();
             foreach (MonoBehaviour b in all) if (b.started && Engine.Running(b)) Engine.Send(b, "Update");
             foreach (MonoBehaviour b in all) if (b.started && Engine.Running(b)) Engine.Send(b, "LateUpdate");
+            Canvas.UpdateCanvases();
             Engine.FlushDestroyQueue();
             InputState.EndFrame();
         }

@@ -22,6 +22,8 @@ namespace UnityEngine
     {
         internal static Vector3 mouse;
         internal static Vector2 scroll;
+        // what the event system found under the mouse on the last frame
+        public static GameObject Over => EventSystems.EventSystem.over;
         internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), pressed = new HashSet<KeyCode>(), released = new HashSet<KeyCode>();
 
         public static void SetMousePosition(float x, float y) { mouse = new Vector3(x, y, 0f); }
