@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -33,11 +34,13 @@ internal static partial class Commands
 
     private static void Cmd_point(string[] a)
     {
-        bool offset = a.Length >= 3 && float.TryParse(a[a.Length - 1], out _) && float.TryParse(a[a.Length - 2], out _);
+        bool offset = a.Length >= 3 && Number(a[a.Length - 1]) && Number(a[a.Length - 2]);
         int n = offset ? a.Length - 2 : a.Length;
         if (MoveTo(string.Join(" ", a.Take(n)), offset ? new Vector2(F(a[n]), F(a[n + 1])) : Vector2.zero))
             Console.WriteLine("mouse " + V(Input.mousePosition) + " over " + (InputState.Over != null ? PathOf(InputState.Over.transform) : "nothing"));
     }
+
+    private static bool Number(string s) => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out _);
 
     private static void Cmd_mouse(string[] a) { InputState.SetMousePosition(F(a[0]), F(a[1])); Frames(1); }
     private static void Cmd_down(string[] a) { Press(true); }
@@ -61,6 +64,9 @@ internal static partial class Commands
         Vector2 p = ScreenPoint(target.transform) + offset;
         InputState.SetMousePosition(p.x, p.y);
         Frames(1);
+        // a button still popping in, or covered, does not take the press
+        if (offset == Vector2.zero && target.GetComponent<Button>() != null && (InputState.Over == null || !InputState.Over.transform.IsChildOf(target.transform)))
+            Console.WriteLine("(" + name + " is not under the mouse; it is over " + (InputState.Over != null ? InputState.Over.name : "nothing") + ")");
         return true;
     }
 

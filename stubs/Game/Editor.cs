@@ -23,9 +23,9 @@ public static partial class GameWorld
     {
         if (CharacterCreatorHandler.instance != null) return CharacterCreatorHandler.instance;
         var l = new GameObject("CharacterCreatorItemLoader").AddComponent<CharacterCreatorItemLoader>();
-        l.eyes = Items("Eyes", CharacterItemType.Eyes, 10, new Vector2(0f, 1f), 300, 100, 4);
+        l.eyes = Items("Eyes", CharacterItemType.Eyes, 10, new Vector2(0f, 1f), 300, 100, 5);
         l.mouths = Items("Mouth", CharacterItemType.Mouth, 8, new Vector2(0f, -1.5f), 200, 60, 3);
-        l.accessories = Items("Detail", CharacterItemType.Detail, 12, new Vector2(0f, 2.6f), 150, 150, 5);
+        l.accessories = Items("Detail", CharacterItemType.Detail, 12, new Vector2(0f, 2.6f), 150, 150, 6);
         var h = new GameObject("CharacterCreatorHandler").AddComponent<CharacterCreatorHandler>();
         h.playerFaces = new PlayerFace[SavedFaces];
         for (int i = 0; i < SavedFaces; i++)

@@ -72,9 +72,11 @@ namespace UnityEngine.EventSystems
         private static void Execute<T>(GameObject go, Action<T> send)
         {
             if (go == null) return;
-            foreach (T h in go.GetComponents<T>())
+            // the handlers are picked before any is called
+            var all = new List<T>();
+            foreach (T h in go.GetComponents<T>()) if (!(h is Behaviour bh) || bh.isActiveAndEnabled) all.Add(h);
+            foreach (T h in all)
             {
-                if (h is Behaviour bh && !bh.isActiveAndEnabled) continue;
                 try { send(h); }
                 catch (Exception e) { Debug.LogException(e); }
             }
