@@ -73,21 +73,25 @@ namespace UnboundLib
 
     public static partial class NetworkingManager
     {
-        // Offline there is no one to send to; the host prints what would go out.
-        public static Action<Type, string, object[]> Sent;
-
+        // In a room it goes to the other players (the host prints it); offline there is no one to send to.
         public static void RPC_Others(Type targetType, string methodName, params object[] data)
         {
-            if (Sent != null) Sent(targetType, methodName, data);
-            else Console.WriteLine("RPC to others: " + targetType.Name + "." + methodName + "(" + string.Join(", ", data) + ")");
+            if (Photon.Pun.PhotonNetwork.OfflineMode || Photon.Pun.PhotonNetwork.CurrentRoom == null) return;
+            Console.WriteLine("RPC to others: " + targetType.Name + "." + methodName + "(" + string.Join(", ", data) + ")");
         }
 
-        // What arrives from another player: the [UnboundRPC] static method of that name runs.
+        // What arrives from another player: the [UnboundRPC] static method of that name runs, the arguments as its parameters' types.
         public static void Receive(Type targetType, string methodName, params object[] data)
         {
             MethodInfo m = targetType.GetMethod(methodName, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
             if (m == null || m.GetCustomAttribute<Networking.UnboundRPC>() == null) throw new MissingMethodException(targetType.Name, methodName);
-            m.Invoke(null, data);
+            ParameterInfo[] ps = m.GetParameters();
+            if (ps.Length != data.Length) throw new ArgumentException(methodName + " takes " + ps.Length + " arguments, not " + data.Length + ".");
+            var args = new object[data.Length];
+            for (int i = 0; i < data.Length; i++)
+                args[i] = data[i] == null || ps[i].ParameterType.IsInstanceOfType(data[i]) ? data[i]
+                    : Convert.ChangeType(data[i], ps[i].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
+            m.Invoke(null, args);
         }
     }
 }
