@@ -8,8 +8,7 @@ namespace Photon.Pun
         public static bool OfflineMode { get; set; } = true;
         public static Photon.Realtime.Room CurrentRoom { get; set; }
         public static Photon.Realtime.Player LocalPlayer { get; set; } = new Photon.Realtime.Player(1, "");
-        public static string NickName { get { return LocalPlayer != null ? LocalPlayer.NickName : ""; } set { if (LocalPlayer != null) LocalPlayer.NickName = value; } }
-        public static bool InRoom => CurrentRoom != null;
+        public static string NickName => LocalPlayer != null ? LocalPlayer.NickName : "";
     }
 
     public partial class PhotonView : MonoBehaviour
@@ -31,7 +30,7 @@ namespace Photon.Realtime
     public partial class Player
     {
         public int ActorNumber { get; }
-        public string NickName { get; set; }
+        public string NickName { get; }
         public Player(int actorNumber, string nickName) { ActorNumber = actorNumber; NickName = nickName; }
     }
 }
