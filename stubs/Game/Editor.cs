@@ -10,7 +10,12 @@ public static partial class GameWorld
     private const int LocalPlayers = 4, SavedFaces = 8;
 
     // Edit Character for local player p, as the lobby opens it.
-    public static void OpenEditor(int player) { EditorScene().EditCharacter(player); }
+    public static void OpenEditor(int player)
+    {
+        // a new handler stands one frame in the lobby before anyone edits, as the game's does
+        if (CharacterCreatorHandler.instance == null) { EditorScene(); StandIn.Frame(Time.unscaledDeltaTime > 0f ? Time.unscaledDeltaTime : 1f / 60f); }
+        CharacterCreatorHandler.instance.EditCharacter(player);
+    }
 
     // Leaves Edit Character without keeping the face (DONE keeps it).
     public static void CloseEditor(int player)
