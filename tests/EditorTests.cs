@@ -87,9 +87,9 @@ namespace Tests
         public void ATabOpenedAgainShowsItsKeptTiles()
         {
             string o = Example.Run(Example.NewRoot(), "editor\nwait 1\nclick Mouths\nclick Eyes\nshow CharacterCreator 1\nshow Items\nshow Customizations.KeptTiles\nquit\n");
-            Assert.Contains("sourceButton='ItemButton' built=18", o);
+            Assert.Contains("sourceButton='ItemButton' built=158", o);
             Assert.Contains("Canvas/Items world=", o);
-            Assert.Matches(@"Items world=.*children=\[ItemButton, Eyes 1, .*Eyes 10\]", o);
+            Assert.Matches(@"Items world=.*children=\[ItemButton, Eyes 1, .*Eyes 150\]", o);
             Assert.Matches(@"KeptTiles \(inactive\) world=.*children=\[Mouth 1, .*Mouth 8\]", o);
         }
     }

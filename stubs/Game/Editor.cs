@@ -23,7 +23,7 @@ public static partial class GameWorld
     {
         if (CharacterCreatorHandler.instance != null) return CharacterCreatorHandler.instance;
         var l = new GameObject("CharacterCreatorItemLoader").AddComponent<CharacterCreatorItemLoader>();
-        l.eyes = Items("Eyes", CharacterItemType.Eyes, 10, new Vector2(0f, 1f), 300, 100, 5);
+        l.eyes = Items("Eyes", CharacterItemType.Eyes, 150, new Vector2(0f, 1f), 300, 100, 5);
         l.mouths = Items("Mouth", CharacterItemType.Mouth, 8, new Vector2(0f, -1.5f), 200, 60, 3);
         l.accessories = Items("Detail", CharacterItemType.Detail, 12, new Vector2(0f, 2.6f), 150, 150, 6);
         var h = new GameObject("CharacterCreatorHandler").AddComponent<CharacterCreatorHandler>();
@@ -34,6 +34,7 @@ public static partial class GameWorld
             h.playerFaces[i].LoadFace(i.ToString());
         }
         for (int p = 0; p < LocalPlayers; p++) Creator(h.transform, p);
+        Portraits(h.transform);
         // the canvases as the scene saved them, then the creators wait closed
         Canvas.ForceUpdateCanvases();
         foreach (Transform c in h.transform) c.gameObject.SetActive(false);
@@ -163,6 +164,8 @@ public static partial class GameWorld
         t.gameObject.AddComponent<HoverEventColor>().hoverColor = new Color(0.45f, 0.45f, 0.45f);
         t.gameObject.AddComponent<Button>();
         t.gameObject.AddComponent<CharacterItemButton>();
+        t.gameObject.AddComponent<ScaleShake>();
+        t.gameObject.AddComponent<HoverEvent_WobbleButton>();
         RectTransform dot = Stretch(Rect("SelectedDot", t, Vector2.zero, Vector2.zero));
         dot.gameObject.AddComponent<ProceduralImage>().raycastTarget = false;
         dot.gameObject.SetActive(false);

@@ -32,7 +32,11 @@ public partial class HoverEventColor : MonoBehaviour, IPointerEnterHandler, IPoi
     }
 }
 
-public partial class HoverEvent_WobbleButton : MonoBehaviour { }
+// gives the button's ScaleShake a push as the pointer comes over it
+public partial class HoverEvent_WobbleButton : MonoBehaviour, IPointerEnterHandler
+{
+    public void OnPointerEnter(PointerEventData eventData) { GetComponent<ScaleShake>()?.AddForce(0.5f); }
+}
 
 // springs the object's scale toward a target
 public partial class ScaleShake : MonoBehaviour
