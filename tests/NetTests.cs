@@ -17,26 +17,24 @@ namespace Tests
         {
             const string sig = "2;0;0;2;0;0;2;0;0;5;0;0";
             string o = Example.Run(Example.NewRoot(), string.Join("\n",
-                "editor", "wait 1", "click Saved Face 2", "click BIGGER", "click AMMO: DEFAULT", "wait 1", "round 1", "frames 5",
-                "online 1", "editor", "wait 1", "click Customizations setting", "wait 0.3", "click Customizations setting",
-                "wait 0.4", "frames 30", "click DONE", "round 1", "frames 5", "join 2 2",
+                "editor", "wait 1", "click BIGGER", "click AMMO: DEFAULT", "click DONE", "wait 1", "round 1", "frames 5",
+                "online 1", "editor", "wait 1", "click Customizations setting", "click RING: DEFAULT", "click DAMAGE: DEFAULT", "click DONE",
+                "wait 0.4", "frames 30", "round 1", "frames 5", "join 2 2",
                 "receive StyleNet.RPCA_Style 2 3|-|-|FF3B30|-|-|-|FF3B30|-", "frames 20",
                 "show Player0/HealthBar/Canvas/Image/Health", "show Player1/HealthBar/Canvas/Image/Health",
                 "receive StyleNet.RPCA_Style 2 9|x", "frames 20", "show Player1/HealthBar/Canvas/Image/Health",
                 "receive FaceNet.RPCA_Extras " + sig + " 2|1.5,30,1,0|1,0,0,1|1,0,0,2|1,0,0,3|~,~,~,~,~,~,~,~",
                 "show Player1/Face/Eyes 3(Clone)", "join 3 2", "show Player2/Face/Eyes 3(Clone)", "quit", ""));
 
-            Assert.Equal(0, Sent(o.Substring(0, o.IndexOf("> online 1"))));
-            // two quick colour changes on the face in use: one message, half a second after the last
-            Assert.Equal(0, Sent(After(o, "wait 0.4")));
+            // offline nothing; online, three quick colour changes saved: one message half a second later
+            Assert.Equal(0, Sent(o.Substring(0, o.IndexOf("> frames 30"))));
+            const string style = "RPC to others: StyleNet.RPCA_Style(1, 3|34C759|FF3B30|-|-|-|-|FF9500|-)";
             Assert.Equal(1, Sent(After(o, "frames 30")));
-            const string style = "RPC to others: StyleNet.RPCA_Style(1, 3|32D7FF|-|-|-|-|-|FF3B30|-)";
             Assert.Contains(style, After(o, "frames 30"));
-            Assert.Equal(0, Sent(After(o, "click DONE")));
             string start = After(o, "round 1");
             Assert.Equal(2, Sent(start));
             Assert.Contains(style, start);
-            Assert.Contains("RPC to others: FaceNet.RPCA_Extras(1;0;0;1;0;0;1;0;0;4;0;0, 2|1.05,0,0,0|1,0,0,1|1,0,0,2|1,0,0,3|#32D7FF,~,~,~,~,~,~,~)", start);
+            Assert.Contains("RPC to others: FaceNet.RPCA_Extras(0;0;0;0;0;0;0;0;0;3;0;0, 2|1.05,0,0,0|1,0,0,1|1,0,0,2|1,0,0,3|#34C759,#FF3B30,~,~,~,~,#FF9500,~)", start);
 
             string[] fill = Regex.Matches(o, @"Health world=.*\n(?:.*\n)*?\s*Image:.* color=(#\w+)").Select(m => m.Groups[1].Value).ToArray();
             Assert.Equal(new[] { "#4CD959FF", "#FF3B30FF", "#FF3B30FF" }, fill);
