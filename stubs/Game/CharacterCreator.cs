@@ -1,4 +1,4 @@
-// Stand-in for the game's Edit Character screen: creator, handler, item spawner, dragging, equipper, items, mirrors and copies.
+// Stand-in for the game's Edit Character screen: creator, handler, item spawner, dragging, equipper, items.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -39,8 +39,6 @@ public partial class CharacterCreatorHandler : MonoBehaviour
     public PlayerFace[] selectedPlayerFaces = new PlayerFace[4];
     private readonly HashSet<int> locked = new HashSet<int>();
 
-    private void Awake() { instance = this; }
-
     public void LockPortrait(int portrait) { locked.Add(portrait); }
     public void ReleasePortrait(int portrait) { locked.Remove(portrait); }
 
@@ -72,22 +70,6 @@ public partial class CharacterCreatorHandler : MonoBehaviour
         ReleasePortrait(c.portraitID);
         c.inputType = GeneralInput.InputType.None;
         c.gameObject.SetActive(false);
-    }
-
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    private void SetFacePreset(int faceID, PlayerFace face)
-    {
-        if (faceID < 0 || faceID >= playerFaces.Length) return;
-        playerFaces[faceID] = face;
-        face.SaveFace(faceID.ToString());
-    }
-
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    private void SelectFace(int playerID, PlayerFace face, int faceID)
-    {
-        if (playerID < 0 || playerID >= selectedPlayerFaces.Length) return;
-        selectedPlayerFaces[playerID] = face;
-        selectedFaceID[playerID] = faceID;
     }
 }
 
@@ -270,37 +252,6 @@ public partial class CharacterItem : MonoBehaviour
 
 // a part that is the player's body shape rather than a face part
 public partial class BodyCharacterItem : MonoBehaviour { }
-
-// keeps a mirrored copy of a part facing the other way
-public partial class CharacterItemMirror : MonoBehaviour
-{
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    private void Update()
-    {
-        Vector3 s = transform.localScale;
-        if (transform.parent != null && transform.parent.localScale.x < 0f && s.x > 0f) transform.localScale = new Vector3(-s.x, s.y, s.z);
-        transform.localRotation = Quaternion.identity;
-    }
-}
-
-// a smaller copy of the face: its children follow the target's children
-public partial class CopyChildren : MonoBehaviour
-{
-    public GameObject target;
-    private void Update() { DoUpdate(); }
-
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    public void DoUpdate()
-    {
-        if (target == null) return;
-        for (int i = transform.childCount - 1; i >= 0; i--) DestroyImmediate(transform.GetChild(i).gameObject);
-        foreach (Transform child in target.transform)
-        {
-            GameObject copy = Instantiate(child.gameObject, transform, false);
-            copy.name = child.name;
-        }
-    }
-}
 
 public partial class CharacterCreatorNavigation : MonoBehaviour
 {

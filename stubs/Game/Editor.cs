@@ -7,7 +7,7 @@ using UnityEngine.UI.ProceduralImage;
 
 public static partial class GameWorld
 {
-    private const int LocalPlayers = 4, SavedFaces = 8;
+    private const int LocalPlayers = 4;
 
     // Edit Character for local player p, as the lobby opens it.
     public static void OpenEditor(int player) { EditorScene().EditCharacter(player); }
@@ -27,12 +27,6 @@ public static partial class GameWorld
         l.mouths = Items("Mouth", CharacterItemType.Mouth, 8, new Vector2(0f, -1.5f), 200, 60, 3);
         l.accessories = Items("Detail", CharacterItemType.Detail, 12, new Vector2(0f, 2.6f), 150, 150, 6);
         var h = new GameObject("CharacterCreatorHandler").AddComponent<CharacterCreatorHandler>();
-        h.playerFaces = new PlayerFace[SavedFaces];
-        for (int i = 0; i < SavedFaces; i++)
-        {
-            h.playerFaces[i] = new PlayerFace { eyeID = i, mouthID = i, detailID = i, detail2ID = (i + 3) % 10 };
-            h.playerFaces[i].LoadFace(i.ToString());
-        }
         for (int p = 0; p < LocalPlayers; p++) Creator(h.transform, p);
         // the canvases as the scene saved them, then the creators wait closed
         Canvas.ForceUpdateCanvases();
@@ -40,7 +34,7 @@ public static partial class GameWorld
         return h;
     }
 
-    // Item prefabs with blank sprites; the last two details are body shapes.
+    // Item prefabs with blank sprites; the last two details are body shapes, every fourth detail mirrors.
     private static CharacterItem[] Items(string kind, CharacterItemType type, int n, Vector2 offset, int w, int hgt, int order)
     {
         var list = new CharacterItem[n];
@@ -55,6 +49,7 @@ public static partial class GameWorld
             sr.sprite = Blank(body ? 900 : w, body ? 900 : hgt);
             sr.sortingOrder = order;
             if (body) go.AddComponent<BodyCharacterItem>();
+            else if (type == CharacterItemType.Detail && i % 4 == 3) go.AddComponent<CharacterItemMirror>();
             StandIn.MakeAsset(go);
             list[i] = ci;
         }

@@ -30,8 +30,9 @@ public partial class PlayerFace
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static PlayerFace CopyFace(PlayerFace currentPlayerFace)
     {
-        return CreateFace(currentPlayerFace.eyeID, currentPlayerFace.eyeOffset, currentPlayerFace.mouthID, currentPlayerFace.mouthOffset,
-            currentPlayerFace.detailID, currentPlayerFace.detailOffset, currentPlayerFace.detail2ID, currentPlayerFace.detail2Offset);
+        PlayerFace f = currentPlayerFace;
+        return new PlayerFace { eyeID = f.eyeID, eyeOffset = f.eyeOffset, mouthID = f.mouthID, mouthOffset = f.mouthOffset,
+            detailID = f.detailID, detailOffset = f.detailOffset, detail2ID = f.detail2ID, detail2Offset = f.detail2Offset };
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
