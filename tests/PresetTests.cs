@@ -14,10 +14,11 @@ namespace Tests
         public void TweaksAreSavedAndLoadedWithTheFacePreset()
         {
             string root = Example.NewRoot();
-            string o = Example.Run(root, "editor\nwait 1\nclick BIGGER\nclick TURN LEFT\nclick FLIP\nclick SAVE\nprefs\nquit\n");
+            // DONE is the button the restyle labels SAVE
+            string o = Example.Run(root, "editor\nwait 1\nclick BIGGER\nclick TURN LEFT\nclick FLIP\nclick DONE\nprefs\nquit\n");
             Assert.Contains("Customizations.Face-0\t2|1.05,5,1,0|1,0,0,1|1,0,0,2|1,0,0,3|~,~,~,~,~,~,~,~\n", o);
 
-            o = Example.Run(root, "editor\n" + Eyes + "wait 1\nclick RESET FACE\nclick SAVE\nprefs\nquit\n");
+            o = Example.Run(root, "editor\n" + Eyes + "wait 1\nclick RESET FACE\nclick DONE\nprefs\nquit\n");
             Assert.Contains("localScale=(1.05, 1.05, 1.05) localEulerAngles=(0, 0, 5)", o);
             Assert.Contains("flipX=True", o);
             Assert.DoesNotContain("Customizations.Face-", o.Substring(o.IndexOf("> prefs")));
