@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using Customizations;
 using HarmonyLib;
 using UnityEngine;
@@ -18,8 +19,8 @@ namespace Tests
             string o = Example.Run(root, "editor\nwait 1\nclick BIGGER\nclick TURN LEFT\nclick FLIP\nclick DONE\nprefs\nquit\n");
             Assert.Contains("Customizations.Face-0\t2|1.05,5,1,0|1,0,0,1|1,0,0,2|1,0,0,3|~,~,~,~,~,~,~,~\n", o);
 
-            o = Example.Run(root, "editor\n" + Eyes + "wait 1\nclick RESET FACE\nclick DONE\nprefs\nquit\n");
-            Assert.Contains("localScale=(1.05, 1.05, 1.05) localEulerAngles=(0, 0, 5)", o);
+            o = Example.Run(root, "editor\n" + Eyes + "wait 1\nshow Mini Face/PutItemsUnderHere/Eyes 1(Clone)\nclick RESET FACE\nclick DONE\nprefs\nquit\n");
+            Assert.Equal(2, Regex.Matches(o, @"Eyes 1\(Clone\).*\n.* localScale=\(1.05, 1.05, 1.05\) localEulerAngles=\(0, 0, 5\)").Count);   // and its saved-face square
             Assert.Contains("flipX=True", o);
             Assert.DoesNotContain("Customizations.Face-", o.Substring(o.IndexOf("> prefs")));
 
