@@ -7,7 +7,7 @@ using UnityEngine.UI.ProceduralImage;
 
 public static partial class GameWorld
 {
-    private const int LocalPlayers = 4;
+    private const int LocalPlayers = 4, SavedFaces = CharacterCreatorHandler.SavedFaces;
 
     // Edit Character for local player p, as the lobby opens it.
     public static void OpenEditor(int player)

@@ -5,7 +5,7 @@ using UnityEngine;
 
 public partial class CharacterCreatorHandler
 {
-    private const int SavedFaces = 8;
+    internal const int SavedFaces = 8;
 
     // Starts with every saved face loaded from its slot (a slot never saved keeps the starter face)
     // and each local player on its selected one.
