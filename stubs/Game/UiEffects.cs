@@ -68,11 +68,11 @@ public partial class MainCam : MonoBehaviour
     private void Awake() { instance = this; if (cam == null) cam = GetComponent<Camera>(); }
 }
 
-// the game's localised label: writes its text into the label below it whenever it is enabled
+// the game's localised label: writes its text into the label below it when it wakes, as the scene loads
 public partial class LocalizedText : MonoBehaviour
 {
     public string text = "";
-    private void OnEnable()
+    private void Awake()
     {
         TMPro.TMP_Text label = GetComponentInChildren<TMPro.TMP_Text>(true);
         if (label != null) label.text = text;
