@@ -16,6 +16,8 @@ public static partial class GameWorld
         var managers = new GameObject("Managers");
         managers.AddComponent<PlayerManager>();
         managers.AddComponent<SoundImplementation.SoundPlayerStatic>();
+        // the player assigner holds its prefab from the start, as in the game's scene
+        _ = PlayerPrefab;
     }
 
     // The title screen: a screen-space canvas "Title"; UnboundLib puts its UNBOUND label on it.

@@ -123,6 +123,7 @@ public static partial class GameWorld
         ring.transform.localScale = new Vector3(0f, 0f, 1f);
         ammo.reloadAnim = ring.GetComponent<CurveAnimation>();
         ammo.cooldownRing = Radial(Ui("CooldownRing", ammoGo.transform, new Vector2(120f, 120f), typeof(Image)).GetComponent<Image>(), ringSprite, new Color(1f, 1f, 1f, 0.5f));
+        AddPrefabParts(root, gunGo);
         return root;
     }
 
