@@ -34,16 +34,6 @@ internal static partial class Commands
         Changes(() => row.GetComponentInChildren<Slider>(true).value = F(a[1]));
     }
 
-    private static void Cmd_click(string[] a)
-    {
-        string name = string.Join(" ", a);
-        if (ClickMenu(name)) return;
-        Button b = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(x => x.name == name || Label(x.transform) == name);
-        if (b == null) { Console.WriteLine("(no button named " + name + ")"); return; }
-        b.OnPointerClick(Left());
-        Console.WriteLine("clicked " + PathOf(b.transform));
-    }
-
     // A toggle or button of that label on the open page: clicked, then every widget line that changed is printed.
     private static bool ClickMenu(string label)
     {
