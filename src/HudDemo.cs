@@ -531,8 +531,8 @@ internal class HudDemo : MonoBehaviour
         st.SetParent(bodyT, false);
         st.localPosition = Vector3.zero;
         st.localRotation = Quaternion.identity;
-        var worldScale = Mathf.Max(1e-6f, Mathf.Abs(world.lossyScale.x));
-        var playerScale = Mathf.Abs(bodyT.lossyScale.x) / worldScale;
+        // From local scales: while the card pops in its scale is 0, and lossy scales divide to nothing.
+        var playerScale = Mathf.Abs(bodyT.localScale.x * bodyT.parent.localScale.x);
         var round = P.skinRatio * P.bodySize;
         // Scales the skin so its size relative to the body matches the prefab's. For example, with
         // skinRatio 0.8, bodySize 1.24 and the Face drawn at 2 world units per demo unit, the
