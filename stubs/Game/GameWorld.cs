@@ -1,4 +1,4 @@
-// Stand-in for the game's world as the host drives it: boot, the title screen (more operations come with the jobs).
+// Stand-in for the game's world as the host drives it: boot and the title screen (the round, Edit Character and online play are in partial files beside it).
 using UnityEngine;
 
 public static partial class GameWorld
