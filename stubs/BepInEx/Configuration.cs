@@ -233,7 +233,6 @@ namespace BepInEx.Configuration
 
         public string ConfigFilePath { get; }
         public bool SaveOnConfigSet { get; set; } = true;
-        public ICollection<ConfigDefinition> Keys => entries.Keys;
 
         public event EventHandler<SettingChangedEventArgs> SettingChanged;
 

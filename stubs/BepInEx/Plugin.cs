@@ -1,6 +1,5 @@
 // Stand-in for BepInEx: BaseUnityPlugin, the plug-in attributes, PluginInfo and Paths.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using BepInEx.Bootstrap;
@@ -59,7 +58,6 @@ namespace BepInEx
     public class PluginInfo
     {
         public BepInPlugin Metadata { get; internal set; }
-        public IEnumerable<BepInDependency> Dependencies { get; internal set; }
         public BaseUnityPlugin Instance { get; internal set; }
 
         public override string ToString() => Metadata.Name + " " + Metadata.Version;
@@ -72,21 +70,19 @@ namespace BepInEx
 
     public abstract class BaseUnityPlugin : MonoBehaviour
     {
-        // Runs inside AddComponent, before Awake: Info, Logger and Config are ready for it.
+        // Runs inside AddComponent, before Awake: Logger and Config are ready for it.
         protected BaseUnityPlugin()
         {
             BepInPlugin meta = GetType().GetCustomAttribute<BepInPlugin>(false);
             if (meta == null)
                 throw new InvalidOperationException("Can't create an instance of " + GetType().FullName + " because it inherits from BaseUnityPlugin and the BepInPlugin attribute is missing.");
             if (!Chainloader.PluginInfos.TryGetValue(meta.GUID, out PluginInfo info))
-                info = new PluginInfo { Metadata = meta, Dependencies = GetType().GetCustomAttributes<BepInDependency>(false) };
+                info = new PluginInfo { Metadata = meta };
             if (info.Instance == null) info.Instance = this;
-            Info = info;
             Logger = Logging.Logger.CreateLogSource(meta.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, meta.GUID + ".cfg"), false, meta);
         }
 
-        public PluginInfo Info { get; }
         protected ManualLogSource Logger { get; }
         public ConfigFile Config { get; }
     }

@@ -17,13 +17,6 @@ public static partial class GameWorld
         CharacterCreatorHandler.instance.EditCharacter(player);
     }
 
-    // Leaves Edit Character without keeping the face (DONE keeps it).
-    public static void CloseEditor(int player)
-    {
-        CharacterCreatorHandler h = CharacterCreatorHandler.instance;
-        if (h != null && player >= 0 && player < h.transform.childCount) h.EndCustomization(h.transform.GetChild(player).GetComponent<CharacterCreator>(), false);
-    }
-
     private static CharacterCreatorHandler EditorScene()
     {
         if (CharacterCreatorHandler.instance != null) return CharacterCreatorHandler.instance;
@@ -130,7 +123,6 @@ public static partial class GameWorld
         var doneImage = done.gameObject.AddComponent<ProceduralImage>();
         doneImage.color = new Color(0.9f, 0.55f, 0.15f);
         var b = done.gameObject.AddComponent<Button>();
-        b.targetGraphic = doneImage;
         b.onClick.AddPersistentListener(c, "Finish");
         done.gameObject.AddComponent<HoverEvent>();
         var trigger = done.gameObject.AddComponent<EventTrigger>();

@@ -21,8 +21,6 @@ public static partial class GameWorld
     }
 
     // The title screen: a screen-space canvas "Title"; UnboundLib puts its UNBOUND label on it.
-    public static GameObject Title => title;
-
     public static void ShowTitle()
     {
         if (title == null)
@@ -36,6 +34,4 @@ public static partial class GameWorld
         title.SetActive(true);
         if (UnboundLib.Unbound.Instance != null) UnboundLib.Unbound.Instance.AddTitleLabel(title.transform);
     }
-
-    public static void HideTitle() { if (title != null) title.SetActive(false); }
 }

@@ -28,7 +28,6 @@ public partial class Gun : MonoBehaviour
 public partial class ProjectilesToSpawn
 {
     public GameObject objectToSpawn;
-    public int numberOfSpawns = 1;
 }
 
 public partial class ShootPos : MonoBehaviour { }
@@ -50,7 +49,6 @@ public partial class GunAmmo : MonoBehaviour
     // Spacing of the blocks along the row, in canvas units.
     private const float BlockSpacing = 40f;
 
-    public int CurrentAmmo => currentAmmo;
     public bool Reloading => reloadCounter >= 0f;
     public float ReloadDuration => (reloadTime + reloadTimeAdd) * reloadTimeMultiplier;
 

@@ -9,7 +9,7 @@ public static partial class GameWorld
     {
         int old = PhotonNetwork.LocalPlayer.ActorNumber;
         PhotonNetwork.LocalPlayer = new Photon.Realtime.Player(actor, PhotonNetwork.NickName);
-        PhotonNetwork.CurrentRoom = new Photon.Realtime.Room("Room");
+        PhotonNetwork.CurrentRoom = new Photon.Realtime.Room();
         PhotonNetwork.OfflineMode = false;
         if (PlayerManager.instance == null) return;
         foreach (Player p in PlayerManager.instance.players)
@@ -26,8 +26,7 @@ public static partial class GameWorld
         GameObject go = Object.Instantiate(prefab, new Vector3(id * 8f, 0f, 0f), Quaternion.identity);
         go.name = "Player" + id;
         Player p = go.GetComponent<Player>();
-        p.playerID = p.teamID = id;
-        p.data.view.ViewID = actor * 1000 + 1;
+        p.playerID = id;
         p.data.view.OwnerActorNr = actor;
         Gun gun = GunOf(id, p);
         gun.name = "Gun" + id;

@@ -13,7 +13,6 @@ namespace Photon.Pun
 
     public partial class PhotonView : MonoBehaviour
     {
-        public int ViewID;
         public int OwnerActorNr;
         public bool IsMine => PhotonNetwork.OfflineMode || PhotonNetwork.LocalPlayer == null || OwnerActorNr == PhotonNetwork.LocalPlayer.ActorNumber;
     }
@@ -21,11 +20,7 @@ namespace Photon.Pun
 
 namespace Photon.Realtime
 {
-    public partial class Room
-    {
-        public string Name { get; set; }
-        public Room(string name) { Name = name; }
-    }
+    public partial class Room { }
 
     public partial class Player
     {

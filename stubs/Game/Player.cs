@@ -8,21 +8,18 @@ using UnityEngine.UI;
 public partial class Player : MonoBehaviour
 {
     public int playerID;
-    public int teamID;
     public CharacterData data;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Start()
     {
         if (data == null) data = GetComponent<CharacterData>();
-        if (data != null) data.player = this;
         if (PlayerManager.instance != null && !PlayerManager.instance.players.Contains(this)) PlayerManager.instance.players.Add(this);
     }
 }
 
 public partial class CharacterData : MonoBehaviour
 {
-    public Player player;
     public PhotonView view;
     public float health = 100f;
     public float maxHealth = 100f;
@@ -100,8 +97,7 @@ public partial class PlayerAssigner : MonoBehaviour
 
 public partial class GeneralInput : MonoBehaviour
 {
-    public enum InputType { Keyboard, Controller, Either, None }
-    public InputType inputType;
+    public enum InputType { Keyboard, None }
 }
 
 public partial class HandPos : MonoBehaviour { }

@@ -31,8 +31,6 @@ public static partial class GameWorld
         GameObject muzzle = Part("ShootPosition", gun.transform, new Vector3(0f, 0.65f, 0f));
         muzzle.AddComponent<ShootPos>();
         LineRenderer sight = Part("Sight", muzzle.transform, Vector3.zero).AddComponent<LineRenderer>();
-        sight.positionCount = 2;
-        sight.startWidth = sight.endWidth = 0.03f;
         sight.sortingOrder = 7;
         sight.gameObject.AddComponent<SetTeamColor>().colorType = SetTeamColor.ColorType.Effect;
 

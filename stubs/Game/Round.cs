@@ -47,8 +47,7 @@ public static partial class GameWorld
             GameObject go = UnityEngine.Object.Instantiate(prefab, new Vector3((i - (n - 1) * 0.5f) * 8f, 0f, 0f), Quaternion.identity);
             go.name = "Player" + i;
             Player p = go.GetComponent<Player>();
-            p.playerID = p.teamID = i;
-            p.data.view.ViewID = (i + 1) * 1000 + 1;
+            p.playerID = i;
             p.data.view.OwnerActorNr = PhotonNetwork.LocalPlayer.ActorNumber;
             Gun gun = GunOf(i, p);
             gun.name = "Gun" + i;

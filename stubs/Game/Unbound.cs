@@ -28,7 +28,7 @@ namespace UnboundLib
 
         public static void RegisterMenu(string name, UnityAction buttonAction, Action<GameObject> guiAction, GameObject parentForMenu = null, bool showInPauseMenu = false)
         {
-            Menus.Add(new ModMenu { Name = name, ButtonAction = buttonAction, GuiAction = guiAction, ShowInPauseMenu = showInPauseMenu });
+            Menus.Add(new ModMenu { Name = name, ButtonAction = buttonAction, GuiAction = guiAction });
         }
 
         // The library's big UNBOUND label on the title screen.
@@ -55,7 +55,6 @@ namespace UnboundLib
         public string Name;
         public UnityAction ButtonAction;
         public Action<GameObject> GuiAction;
-        public bool ShowInPauseMenu;
         public GameObject Page;
 
         // A click on the mod's entry in the options menu: a fresh page under the options canvas, filled by the mod's builder.
@@ -100,9 +99,4 @@ namespace UnboundLib.Networking
 {
     [AttributeUsage(AttributeTargets.Method)]
     public partial class UnboundRPC : Attribute { }
-}
-
-namespace UnboundLib.Utils
-{
-    public static partial class UtilsInfo { }
 }

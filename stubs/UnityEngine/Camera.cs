@@ -8,10 +8,7 @@ namespace UnityEngine
         public bool orthographic = true;
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f, farClipPlane = 1000f;
-        public Color backgroundColor = Color.black;
-        public int cullingMask = -1;
-        public float depth;
+        public float nearClipPlane = 0.3f;
 
         public static Camera main
         {

@@ -70,7 +70,6 @@ namespace UnityEngine
     public partial class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
-        public bool interactable = true;
         public bool blocksRaycasts = true;
         public bool ignoreParentGroups;
     }
@@ -95,7 +94,6 @@ namespace UnityEngine
             return true;
         }
 
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
             => ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 p) && rect.rect.Contains(p);
 

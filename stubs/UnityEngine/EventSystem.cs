@@ -14,8 +14,6 @@ namespace UnityEngine.EventSystems
     public partial class EventSystem : UIBehaviour
     {
         public static EventSystem current { get; set; }
-        public GameObject currentSelectedGameObject { get; private set; }
-        public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
 
         // the mouse: what it is over, and per button the object that took the press
         internal static GameObject over;
@@ -26,7 +24,7 @@ namespace UnityEngine.EventSystems
         {
             Vector2 mouse = Input.mousePosition;
             GameObject hit = Raycast(mouse);
-            var data = new PointerEventData(current) { position = mouse };
+            var data = new PointerEventData(current);
             if (hit != over)
             {
                 var before = new HashSet<Transform>();
@@ -35,10 +33,8 @@ namespace UnityEngine.EventSystems
                 for (Transform t = hit != null ? hit.transform : null; t != null; t = t.parent) after.Add(t);
                 foreach (Transform t in before) if (!after.Contains(t)) Execute<IPointerExitHandler>(t.gameObject, h => h.OnPointerExit(data));
                 over = hit;
-                data.pointerEnter = hit;
                 foreach (Transform t in after) if (!before.Contains(t)) Execute<IPointerEnterHandler>(t.gameObject, h => h.OnPointerEnter(data));
             }
-            data.pointerEnter = hit;
             for (int b = 0; b < 3; b++)
             {
                 data.button = (PointerEventData.InputButton)b;
@@ -46,14 +42,12 @@ namespace UnityEngine.EventSystems
                 {
                     GameObject down = Handler<IPointerDownHandler>(hit);
                     press[b] = down ?? Handler<IPointerClickHandler>(hit);
-                    data.pointerPress = press[b];
                     if (down != null) Execute<IPointerDownHandler>(down, h => h.OnPointerDown(data));
                 }
                 if (Input.GetMouseButtonUp(b) && press[b] != null)
                 {
                     GameObject p = press[b];
                     press[b] = null;
-                    data.pointerPress = p;
                     Execute<IPointerUpHandler>(p, h => h.OnPointerUp(data));
                     if (hit != null && Handler<IPointerClickHandler>(hit) == p) Execute<IPointerClickHandler>(p, h => h.OnPointerClick(data));
                 }
@@ -158,11 +152,7 @@ namespace UnityEngine.EventSystems
         public void OnPointerClick(PointerEventData d) => Fire(EventTriggerType.PointerClick, d);
     }
 
-    public abstract partial class AbstractEventData
-    {
-        public bool used { get; private set; }
-        public void Use() { used = true; }
-    }
+    public abstract partial class AbstractEventData { }
 
     public partial class BaseEventData : AbstractEventData
     {
@@ -173,9 +163,6 @@ namespace UnityEngine.EventSystems
     {
         public enum InputButton { Left, Right, Middle }
         public InputButton button { get; set; }
-        public Vector2 position { get; set; }
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
     }
 

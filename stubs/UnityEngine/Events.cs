@@ -8,7 +8,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     // A listener saved with the object (a target and a method name); copied with it, remapped like any reference.
     [Serializable]
@@ -26,10 +25,8 @@ namespace UnityEngine.Events
 
         public int GetPersistentEventCount() => persistentCalls.Count;
         public string GetPersistentMethodName(int index) => persistentCalls[index].methodName;
-        public Object GetPersistentTarget(int index) => persistentCalls[index].target;
         // How the game's scenes wire a button to a method (the editor does this in the engine).
         public void AddPersistentListener(Object target, string methodName) => persistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
-        public void RemoveAllListeners() => runtime.Clear();
 
         protected void Fire(object[] args)
         {
@@ -53,7 +50,6 @@ namespace UnityEngine.Events
     public partial class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => runtime.Add(call);
-        public void RemoveListener(UnityAction call) => runtime.Remove(call);
         public void Invoke() => Fire(new object[0]);
     }
 
@@ -61,7 +57,6 @@ namespace UnityEngine.Events
     public partial class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => runtime.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => runtime.Remove(call);
         public void Invoke(T0 arg0) => Fire(new object[] { arg0 });
     }
 }

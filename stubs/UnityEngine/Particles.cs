@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemScalingMode { Hierarchy, Local, Shape }
+    public enum ParticleSystemScalingMode { Hierarchy, Local }
 
     public partial class ParticleSystem : Component
     {
@@ -72,7 +72,6 @@ namespace UnityEngine
         public void SetParticles(Particle[] from, int size) { Simulate(); particles = new Particle[size]; System.Array.Copy(from, particles, size); }
         public void Clear(bool withChildren = true) { particles = new Particle[0]; clock = Now; due = 0f; }
         public void Play(bool withChildren = true) { if (!isPlaying) clock = Now; isPlaying = true; }
-        public void Stop(bool withChildren = true) { Simulate(); isPlaying = false; }
     }
 
     public partial class ParticleSystemRenderer : Renderer { }

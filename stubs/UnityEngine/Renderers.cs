@@ -4,8 +4,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
-    public enum GradientMode { Blend, Fixed }
+    public enum SpriteMaskInteraction { None, VisibleInsideMask }
+    public enum GradientMode { Blend }
 
     public partial class Renderer : Component
     {
@@ -15,7 +15,6 @@ namespace UnityEngine
         public SpriteMaskInteraction maskInteraction;
         private Material shared, own;
         public string sortingLayerName { get { return SortingLayer.IDToName(sortingLayerID); } set { sortingLayerID = SortingLayer.NameToID(value); } }
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Material sharedMaterial { get { return shared; } set { shared = value; own = null; } }
         // Reading material gives this renderer its own copy of the shared one.
         public Material material
@@ -30,7 +29,7 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
+        public bool flipX;
         public override Bounds bounds
         {
             get
@@ -46,8 +45,6 @@ namespace UnityEngine
     public partial class LineRenderer : Renderer
     {
         public Color startColor = Color.white, endColor = Color.white;
-        public float startWidth = 1f, endWidth = 1f;
-        public int positionCount;
     }
 
     public partial class TrailRenderer : Renderer
@@ -90,7 +87,6 @@ namespace UnityEngine
 
     public sealed partial class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
@@ -100,7 +96,7 @@ namespace UnityEngine
 
         // pivot is normalised (0..1), as in the engine's call
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
-            => new Sprite { texture = texture, rect = rect, pivot = Vector2.Scale(pivot, rect.size), pixelsPerUnit = pixelsPerUnit };
+            => new Sprite { rect = rect, pivot = Vector2.Scale(pivot, rect.size), pixelsPerUnit = pixelsPerUnit };
     }
 
     public partial class Shader : Object
@@ -140,29 +136,10 @@ namespace UnityEngine
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
     }
 
-    public partial struct Keyframe
-    {
-        public float time, value;
-        public Keyframe(float time, float value) { this.time = time; this.value = value; }
-    }
-
+    // Nothing evaluates a curve here, so it keeps no keys.
     [Serializable]
     public partial class AnimationCurve
     {
-        public Keyframe[] keys;
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-            => new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-
-        // straight lines between the keys
-        public float Evaluate(float t)
-        {
-            if (keys == null || keys.Length == 0) return 0f;
-            if (t <= keys[0].time) return keys[0].value;
-            for (int i = 1; i < keys.Length; i++)
-                if (t <= keys[i].time)
-                    return Mathf.Lerp(keys[i - 1].value, keys[i].value, Mathf.InverseLerp(keys[i - 1].time, keys[i].time, t));
-            return keys[keys.Length - 1].value;
-        }
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) => new AnimationCurve();
     }
 }

@@ -8,14 +8,13 @@ namespace TMPro
 {
     public enum TextAlignmentOptions
     {
-        TopLeft = 257, Top = 258, TopRight = 260, Left = 513, Center = 514, Right = 516,
-        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028, Midline = 8706, Justified = 520
+        TopLeft = 257, Center = 514, Bottom = 1026, BottomRight = 1028
     }
 
-    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
+    public enum TextOverflowModes { Overflow }
 
     [Flags]
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64 }
+    public enum FontStyles { Normal = 0, Bold = 1 }
 
     public abstract partial class TMP_Asset : ScriptableObject { }
 
@@ -25,7 +24,6 @@ namespace TMPro
     {
         private static readonly System.Collections.Generic.Dictionary<string, TMP_FontAsset> fonts = new System.Collections.Generic.Dictionary<string, TMP_FontAsset>();
         public static void AddFontAsset(TMP_FontAsset fontAsset) { if (fontAsset != null) fonts[fontAsset.name] = fontAsset; }
-        public static bool TryGetFontAsset(string name, out TMP_FontAsset fontAsset) => fonts.TryGetValue(name, out fontAsset);
     }
 
     public abstract partial class TMP_Text : MaskableGraphic

@@ -163,7 +163,6 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         internal static void Advance(float dt)
@@ -176,14 +175,13 @@ namespace UnityEngine
         }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Exception }
 
     public static partial class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         // Without a listener, messages go to the console.
         public static event LogCallback logMessageReceived;
-        public static bool isPlaying => true;
         internal static void Log(LogType type, string text, string stack = "")
         {
             if (logMessageReceived != null) logMessageReceived(text, stack, type);
@@ -193,8 +191,6 @@ namespace UnityEngine
 
     public static partial class Debug
     {
-        public static void Log(object message) => Application.Log(LogType.Log, message?.ToString() ?? "Null");
-        public static void LogWarning(object message) => Application.Log(LogType.Warning, message?.ToString() ?? "Null");
         public static void LogError(object message) => Application.Log(LogType.Error, message?.ToString() ?? "Null");
         public static void LogException(Exception e) => Application.Log(LogType.Exception, e.GetType().Name + ": " + e.Message, e.StackTrace ?? "");
     }

@@ -30,7 +30,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => activeSelfRaw;
         public bool activeInHierarchy { get { for (Transform t = transform; t != null; t = t.parentRaw) if (!t.gameObject.activeSelfRaw) return false; return true; } }
         public Scene scene { get { GameObject r = transform.root.gameObject; return r.asset ? default : new Scene(r.dontDestroy ? 2 : 1); } }
@@ -44,7 +43,6 @@ namespace UnityEngine
             Engine.Sync(this);
         }
 
-        public bool CompareTag(string t) => tag == t;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
@@ -73,21 +71,9 @@ namespace UnityEngine
         public T GetComponent<T>() { foreach (Component c in components) if (c is T t && !c.destroyed) return t; return default; }
         public Component GetComponent(Type type) { foreach (Component c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c; return null; }
         public T[] GetComponents<T>() { var l = new List<T>(); foreach (Component c in components) if (c is T t && !c.destroyed) l.Add(t); return l.ToArray(); }
-        public Component[] GetComponents(Type type) { var l = new List<Component>(); foreach (Component c in components) if (type.IsInstanceOfType(c) && !c.destroyed) l.Add(c); return l.ToArray(); }
 
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) { var l = new List<T>(); Collect(transform, includeInactive, l, true); return l.Count > 0 ? l[0] : default; }
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) { var l = Children(type, includeInactive); return l.Length > 0 ? l[0] : null; }
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); Collect(transform, includeInactive, l, false); return l.ToArray(); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Children(type, includeInactive);
-
-        private Component[] Children(Type type, bool includeInactive)
-        {
-            var all = new List<Component>();
-            Collect(transform, includeInactive, all, false);
-            return all.FindAll(type.IsInstanceOfType).ToArray();
-        }
 
         private static bool Collect<T>(Transform t, bool includeInactive, List<T> into, bool first)
         {
@@ -109,32 +95,20 @@ namespace UnityEngine
             }
             return default;
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var l = new List<T>();
-            for (Transform t = transform; t != null; t = t.parentRaw) l.AddRange(t.gameObject.GetComponents<T>());
-            return l.ToArray();
-        }
     }
 
     public partial class Component : Object
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
         public bool CompareTag(string t) => gameObject.tag == t;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public Component[] GetComponents(Type type) => gameObject.GetComponents(type);
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => gameObject.GetComponentsInChildren(type, includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-        public T GetComponentInParent<T>(bool includeInactive) => gameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
     }
 
     public partial class Behaviour : Component
@@ -152,7 +126,6 @@ namespace UnityEngine
     {
         // lifecycle state: Awake done, OnEnable in force, Start done
         internal bool awoken, onEnabled, started;
-        public static void print(object message) => Debug.Log(message);
     }
 }
 
@@ -163,7 +136,5 @@ namespace UnityEngine.SceneManagement
         private readonly int handle;
         internal Scene(int handle) { this.handle = handle; }
         public bool IsValid() => handle != 0;
-        public string name => handle == 2 ? "DontDestroyOnLoad" : handle == 1 ? "Game" : null;
-        public int buildIndex => handle == 1 ? 0 : -1;
     }
 }

@@ -7,12 +7,9 @@ namespace UnityEngine
     {
         public static Vector3 mousePosition => InputState.mouse;
         public static Vector2 mouseScrollDelta => InputState.scroll;
-        public static bool anyKey => InputState.held.Count > 0;
-        public static bool anyKeyDown => InputState.pressed.Count > 0;
         public static bool GetKey(KeyCode key) => InputState.held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => InputState.pressed.Contains(key);
         public static bool GetKeyUp(KeyCode key) => InputState.released.Contains(key);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
     }
@@ -39,22 +36,15 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127, UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6
+        UpArrow = 273, DownArrow, RightArrow, LeftArrow,
+        RightShift = 303, LeftShift,
+        Mouse0 = 323
     }
 
     public static partial class Random
     {
         // fixed seed, so runs repeat
         private static System.Random rng = new System.Random(1234);
-        public static void InitState(int seed) { rng = new System.Random(seed); }
-        public static float value => (float)rng.NextDouble();
         public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
-        public static int Range(int min, int max) => max > min ? rng.Next(min, max) : min;
     }
 }

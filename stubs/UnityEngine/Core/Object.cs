@@ -34,9 +34,7 @@ namespace UnityEngine
         // ---- destroying
 
         public static void Destroy(Object obj) { if (!Dead(obj)) Engine.QueueDestroy(obj); }
-        public static void Destroy(Object obj, float t) { Destroy(obj); }
         public static void DestroyImmediate(Object obj) { if (!Dead(obj)) Engine.DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyImmediate(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -45,18 +43,14 @@ namespace UnityEngine
 
         // ---- finding (active scene objects only)
 
-        public static T FindObjectOfType<T>() where T : Object { var all = FindObjectsOfType<T>(); return all.Length > 0 ? all[0] : null; }
-        public static Object FindObjectOfType(Type type) { var all = FindObjectsOfType(type); return all.Length > 0 ? all[0] : null; }
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.Find<T>(typeof(T), false).ToArray();
         public static Object[] FindObjectsOfType(Type type) => Engine.Find<Object>(type, false).ToArray();
 
         // ---- copying
 
-        public static T Instantiate<T>(T original) where T : Object => Clone(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, false, null, null);
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => Clone(original, parent, instantiateInWorldSpace, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Clone(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Clone(original, parent, false, position, rotation);
 
         private static T Clone<T>(T original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot) where T : Object
         {
@@ -181,8 +175,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Engine.Find<T>(typeof(T), true).ToArray();
     }
 
-    public sealed class SerializeField : Attribute { }
-    public sealed class HideInInspector : Attribute { }
     public sealed class DisallowMultipleComponent : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

@@ -30,7 +30,6 @@ namespace UnityEngine
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 lossyScale { get { Vector3 s = localScaleRaw; for (Transform t = parentRaw; t != null; t = t.parentRaw) s = Vector3.Scale(t.localScaleRaw, s); return s; } }
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
         public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p)
@@ -38,7 +37,6 @@ namespace UnityEngine
             for (Transform t = this; t != null; t = t.parentRaw) p = t.localPosition + t.localRotationRaw * Vector3.Scale(t.localScaleRaw, p);
             return p;
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 
         public Vector3 InverseTransformPoint(Vector3 p)
         {
@@ -54,10 +52,7 @@ namespace UnityEngine
 
         private static Vector3 Div(Vector3 v, Vector3 s) => new Vector3(s.x != 0f ? v.x / s.x : 0f, s.y != 0f ? v.y / s.y : 0f, s.z != 0f ? v.z / s.z : 0f);
 
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
-        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
 
         // ---- hierarchy
 
@@ -73,7 +68,6 @@ namespace UnityEngine
             l.Remove(this);
             l.Insert(Mathf.Clamp(index, 0, l.Count), this);
         }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentRaw) if (t == p) return true; return false; }
 
@@ -92,7 +86,6 @@ namespace UnityEngine
 
         public IEnumerator GetEnumerator() { for (int i = 0; i < children.Count; i++) yield return children[i]; }
 
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == parentRaw) return;
@@ -149,7 +142,6 @@ namespace UnityEngine
         public Vector2 pivot { get { return pivotRaw; } set { pivotRaw = value; } }
         public Vector2 sizeDelta { get { return sizeDeltaRaw; } set { sizeDeltaRaw = value; } }
         public Vector2 anchoredPosition { get { return anchoredRaw; } set { anchoredRaw = value; } }
-        public Vector3 anchoredPosition3D { get { return new Vector3(anchoredRaw.x, anchoredRaw.y, localPositionRaw.z); } set { anchoredRaw = value; localPositionRaw.z = value.z; } }
 
         private Rect ParentRect => parentRaw is RectTransform p ? p.rect : new Rect(0f, 0f, 0f, 0f);
 
@@ -190,16 +182,6 @@ namespace UnityEngine
             get { return anchoredRaw + Vector2.Scale(sizeDeltaRaw, Vector2.one - pivotRaw); }
             set { Vector2 d = value - offsetMax; sizeDeltaRaw += d; anchoredRaw += Vector2.Scale(d, pivotRaw); }
         }
-
-        public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
-        {
-            int i = (int)axis;
-            Vector2 s = sizeDeltaRaw;
-            s[i] = size - ParentRect.size[i] * (anchorMaxRaw[i] - anchorMinRaw[i]);
-            sizeDeltaRaw = s;
-        }
-
-        public enum Axis { Horizontal, Vertical }
 
         public void GetLocalCorners(Vector3[] corners)
         {

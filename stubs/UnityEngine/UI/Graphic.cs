@@ -14,22 +14,16 @@ namespace UnityEngine.UI
         private Color colorRaw = Color.white;
         public virtual Color color { get { return colorRaw; } set { colorRaw = value; } }
         public virtual bool raycastTarget { get; set; } = true;
-        public virtual Material material { get; set; }
         public RectTransform rectTransform => transform as RectTransform;
         public Canvas canvas => GetComponentInParent<Canvas>();
-        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
-        public virtual void SetAllDirty() { }
     }
 
-    public abstract partial class MaskableGraphic : Graphic
-    {
-        public bool maskable { get; set; } = true;
-    }
+    public abstract partial class MaskableGraphic : Graphic { }
 
     public partial class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+        public enum Type { Simple, Filled }
+        public enum FillMethod { Horizontal, Radial360 }
         private float fill = 1f;
         public Sprite sprite { get; set; }
         public Type type { get; set; }

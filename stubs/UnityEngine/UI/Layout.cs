@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI layout: LayoutElement, LayoutGroup, grid/horizontal/vertical groups, ContentSizeFitter, LayoutRebuilder.
+// Stand-in for UnityEngine.UI layout: LayoutElement, LayoutGroup, grid and vertical groups, ContentSizeFitter, LayoutRebuilder.
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -8,12 +8,8 @@ namespace UnityEngine.UI
     public partial class LayoutElement : UIBehaviour
     {
         public bool ignoreLayout { get; set; }
-        public float minWidth { get; set; } = -1f;
-        public float minHeight { get; set; } = -1f;
         public float preferredWidth { get; set; } = -1f;
         public float preferredHeight { get; set; } = -1f;
-        public float flexibleWidth { get; set; } = -1f;
-        public float flexibleHeight { get; set; } = -1f;
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -82,15 +78,9 @@ namespace UnityEngine.UI
         public bool childControlHeight { get; set; } = true;
     }
 
-    public partial class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
     public partial class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
-    public partial class ContentSizeFitter : UIBehaviour
-    {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        public FitMode horizontalFit { get; set; }
-        public FitMode verticalFit { get; set; }
-    }
+    public partial class ContentSizeFitter : UIBehaviour { }
 
     public static partial class LayoutRebuilder
     {
@@ -112,7 +102,6 @@ namespace UnityEngine.UI
             order.Sort((x, y) => x.Item1.CompareTo(y.Item1));
             foreach (var (_, g) in order) g.SetLayout();
         }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 }
 

@@ -6,7 +6,6 @@ namespace UnityEngine.UI.ProceduralImage
     public partial class ProceduralImage : Image
     {
         public float BorderWidth { get; set; }
-        public float FalloffDistance { get; set; } = 1f;
 
         // The shape comes from a modifier component beside the image; setting the type swaps it.
         public System.Type ModifierType

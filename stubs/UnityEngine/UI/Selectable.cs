@@ -7,10 +7,9 @@ namespace UnityEngine.UI
 {
     public partial class Selectable : UIBehaviour
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { None, ColorTint }
         public bool interactable { get; set; } = true;
         public Transition transition { get; set; } = Transition.ColorTint;
-        public Graphic targetGraphic { get; set; }
         public virtual bool IsInteractable() => interactable;
     }
 
@@ -31,7 +30,6 @@ namespace UnityEngine.UI
         [Serializable] public partial class ToggleEvent : UnityEvent<bool> { }
         private bool on;
         public ToggleEvent onValueChanged = new ToggleEvent();
-        public Graphic graphic;
         public bool isOn { get { return on; } set { if (on == value) return; on = value; onValueChanged.Invoke(on); } }
         public void SetIsOnWithoutNotify(bool value) { on = value; }
 
@@ -50,7 +48,6 @@ namespace UnityEngine.UI
         public float minValue { get { return min; } set { min = value; Set(v, false); } }
         public float maxValue { get { return max; } set { max = value; Set(v, false); } }
         public float value { get { return v; } set { Set(value, true); } }
-        public float normalizedValue { get { return max != min ? (v - min) / (max - min) : 0f; } set { this.value = Mathf.Lerp(min, max, value); } }
         public void SetValueWithoutNotify(float input) { Set(input, false); }
 
         private void Set(float input, bool notify)
