@@ -152,9 +152,7 @@ namespace UnityEngine.EventSystems
         public void OnPointerClick(PointerEventData d) => Fire(EventTriggerType.PointerClick, d);
     }
 
-    public abstract partial class AbstractEventData { }
-
-    public partial class BaseEventData : AbstractEventData
+    public partial class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { }
     }

@@ -75,14 +75,11 @@ namespace UnityEngine
         public static string IDToName(int id) => id >= 0 && id < names.Count ? names[id] : "";
     }
 
-    public partial class Texture : Object
-    {
-        public int width, height;
-    }
+    public partial class Texture : Object { }
 
     public partial class Texture2D : Texture
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height) { }
     }
 
     public sealed partial class Sprite : Object

@@ -175,7 +175,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Engine.Find<T>(typeof(T), true).ToArray();
     }
 
-    public sealed class DisallowMultipleComponent : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed partial class RequireComponent : Attribute

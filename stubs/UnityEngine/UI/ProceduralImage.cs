@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.UI.ProceduralImage: rounded images and their shape modifiers.
-using System;
 
 namespace UnityEngine.UI.ProceduralImage
 {
@@ -21,7 +20,6 @@ namespace UnityEngine.UI.ProceduralImage
         }
     }
 
-    [DisallowMultipleComponent]
     public abstract partial class ProceduralImageModifier : MonoBehaviour { }
 
     public partial class UniformModifier : ProceduralImageModifier
