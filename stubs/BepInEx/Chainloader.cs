@@ -56,7 +56,7 @@ namespace BepInEx.Bootstrap
                     log.LogWarning("Could not load [" + meta.Name + " " + meta.Version + "] because it has missing dependencies: " + missing);
                     continue;
                 }
-                var info = new PluginInfo { Metadata = meta };
+                var info = new PluginInfo();
                 PluginInfos[guid] = info;
                 log.LogInfo("Loading [" + meta.Name + " " + meta.Version + "]");
                 try

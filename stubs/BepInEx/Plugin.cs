@@ -57,7 +57,6 @@ namespace BepInEx
 
     public class PluginInfo
     {
-        public BepInPlugin Metadata { get; internal set; }
         public BaseUnityPlugin Instance { get; internal set; }
     }
 
@@ -75,7 +74,7 @@ namespace BepInEx
             if (meta == null)
                 throw new InvalidOperationException("Can't create an instance of " + GetType().FullName + " because it inherits from BaseUnityPlugin and the BepInPlugin attribute is missing.");
             if (!Chainloader.PluginInfos.TryGetValue(meta.GUID, out PluginInfo info))
-                info = new PluginInfo { Metadata = meta };
+                info = new PluginInfo();
             if (info.Instance == null) info.Instance = this;
             Logger = Logging.Logger.CreateLogSource(meta.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, meta.GUID + ".cfg"), false, meta);
