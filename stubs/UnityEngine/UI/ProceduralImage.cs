@@ -1,12 +1,10 @@
 // Stand-in for UnityEngine.UI.ProceduralImage: rounded images and their shape modifiers.
-using System;
 
 namespace UnityEngine.UI.ProceduralImage
 {
     public partial class ProceduralImage : Image
     {
         public float BorderWidth { get; set; }
-        public float FalloffDistance { get; set; } = 1f;
 
         // The shape comes from a modifier component beside the image; setting the type swaps it.
         public System.Type ModifierType
@@ -22,7 +20,6 @@ namespace UnityEngine.UI.ProceduralImage
         }
     }
 
-    [DisallowMultipleComponent]
     public abstract partial class ProceduralImageModifier : MonoBehaviour { }
 
     public partial class UniformModifier : ProceduralImageModifier
