@@ -101,13 +101,13 @@ namespace Tests
         public void ATintedTrailKeepsItsFadeAndLeavesTheSource()
         {
             var g = new Gradient { mode = GradientMode.Fixed };
-            g.SetKeys(new[] { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.blue, 0.6f) },
+            g.SetKeys(new[] { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.green, 0.6f) },
                 new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(0f, 1f) });
             Gradient t = Visuals.Tinted(g, Color.red);
             Assert.Equal(new[] { (Color.red, 0f), (Color.red, 0.6f) }, Array.ConvertAll(t.colorKeys, k => (k.color, k.time)));
             Assert.Equal(g.alphaKeys, t.alphaKeys);
             Assert.Equal(GradientMode.Fixed, t.mode);
-            Assert.Equal(Color.blue, g.colorKeys[1].color);
+            Assert.Equal(Color.green, g.colorKeys[1].color);
         }
 
         // Job 20: a modpack's bar scale is taken only when positive and not 1.

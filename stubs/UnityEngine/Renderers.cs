@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum SpriteMaskInteraction { None, VisibleInsideMask }
-    public enum GradientMode { Blend }
+    public enum GradientMode { Blend, Fixed }
 
     public partial class Renderer : Component
     {
