@@ -20,21 +20,10 @@ public static partial class GameWorld
     public static Player Join(int actor, int slot)
     {
         PlayerFace sent = EditorScene().playerFaces[slot];
-        GameObject prefab = PlayerPrefab;
-        PlayerManager pm = PlayerManager.instance;
-        int id = pm.players.Count;
-        GameObject go = Object.Instantiate(prefab, new Vector3(id * 8f, 0f, 0f), Quaternion.identity);
-        go.name = "Player" + id;
-        Player p = go.GetComponent<Player>();
-        p.playerID = id;
-        p.data.view.OwnerActorNr = actor;
-        Gun gun = GunOf(id, p);
-        gun.name = "Gun" + id;
-        gun.player = p;
-        pm.players.Add(p);
-
+        int id = PlayerManager.instance.players.Count;
+        Player p = SpawnPlayer(id, new Vector3(id * 8f, 0f, 0f), actor);
         var face = new GameObject("Face").AddComponent<CharacterCreatorItemEquipper>();
-        face.transform.SetParent(go.transform, false);
+        face.transform.SetParent(p.transform, false);
         face.transform.localScale = Vector3.one * 0.2f;
         face.itemParent = face.gameObject;
         face.EquipFace(PlayerFace.CreateFace(sent.eyeID, sent.eyeOffset, sent.mouthID, sent.mouthOffset,

@@ -38,22 +38,26 @@ public static partial class GameWorld
     // A new round of n local players, playerID 0..n-1, each a copy of the prefab with its own gun.
     public static void StartRound(int n)
     {
-        GameObject prefab = PlayerPrefab;
         PlayerManager pm = PlayerManager.instance;
         foreach (Player old in pm.players) if (old != null) UnityEngine.Object.Destroy(old.gameObject);
         pm.players.Clear();
         for (int i = 0; i < n; i++)
-        {
-            GameObject go = UnityEngine.Object.Instantiate(prefab, new Vector3((i - (n - 1) * 0.5f) * 8f, 0f, 0f), Quaternion.identity);
-            go.name = "Player" + i;
-            Player p = go.GetComponent<Player>();
-            p.playerID = i;
-            p.data.view.OwnerActorNr = PhotonNetwork.LocalPlayer.ActorNumber;
-            Gun gun = GunOf(i, p);
-            gun.name = "Gun" + i;
-            gun.player = p;
-            pm.players.Add(p);
-        }
+            SpawnPlayer(i, new Vector3((i - (n - 1) * 0.5f) * 8f, 0f, 0f), PhotonNetwork.LocalPlayer.ActorNumber);
+    }
+
+    // One character from the player prefab, its view owned by that actor, added to the round.
+    private static Player SpawnPlayer(int id, Vector3 position, int owner)
+    {
+        GameObject go = UnityEngine.Object.Instantiate(PlayerPrefab, position, Quaternion.identity);
+        go.name = "Player" + id;
+        Player p = go.GetComponent<Player>();
+        p.playerID = id;
+        p.data.view.OwnerActorNr = owner;
+        Gun gun = GunOf(id, p);
+        gun.name = "Gun" + id;
+        gun.player = p;
+        PlayerManager.instance.players.Add(p);
+        return p;
     }
 
     public static Player PlayerOf(int id)
