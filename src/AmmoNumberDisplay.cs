@@ -109,7 +109,8 @@ namespace Customizations
             gunRoot = ammo.transform.root;
             // Hiding by alpha leaves the blocks active, so Measure, which skips inactive blocks,
             // still finds them.
-            blocksGroup = blocks.GetComponent<CanvasGroup>() ?? blocks.gameObject.AddComponent<CanvasGroup>();
+            blocksGroup = blocks.GetComponent<CanvasGroup>();
+            if (blocksGroup == null) blocksGroup = blocks.gameObject.AddComponent<CanvasGroup>();
 
             // Block size straight from a block.
             if (blocks.childCount > 0 && blocks.GetChild(0) is RectTransform br && br.rect.height > 1f)

@@ -64,7 +64,8 @@ internal static class CharacterCreatorDragging_DoMouse
                 // Moves by the mouse delta in world space, so the grab point stays under the
                 // cursor.
                 dragged.position += (Vector3)(mouse - ___lastMouse);
-                // Kept within the configured range around the part's origin.
+                // Kept within the configured range around the middle of the face, as the game's own
+                // drag keeps it within 4.5.
                 dragged.localPosition = (Vector2)Vector2.ClampMagnitude((Vector2)dragged.localPosition, Limit());
             }
             ___lastMouse = mouse;

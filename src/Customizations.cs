@@ -311,7 +311,8 @@ namespace Customizations
                 var rt = holder.GetChild(i) as RectTransform;
                 // Inactive rows and rows already held are skipped.
                 if (rt == null || !rt.gameObject.activeSelf || Has(rt)) continue;
-                var le = rt.GetComponent<LayoutElement>() ?? rt.gameObject.AddComponent<LayoutElement>();
+                var le = rt.GetComponent<LayoutElement>();
+                if (le == null) le = rt.gameObject.AddComponent<LayoutElement>();
                 var text = rt.GetComponent<TMP_Text>();
                 // hadIgnore keeps the row's own setting to restore on release.
                 var line = new Line { rt = rt, le = le, hadIgnore = le.ignoreLayout,

@@ -605,7 +605,9 @@ namespace Customizations
             }
             Button b = go.GetComponent<Button>();
             if (b != null) b.transition = Selectable.Transition.None;
-            (go.GetComponent<ToolFx>() ?? go.AddComponent<ToolFx>()).Init(go.GetComponent<ProceduralImage>(), normal, hover);
+            ToolFx fx = go.GetComponent<ToolFx>();
+            if (fx == null) fx = go.AddComponent<ToolFx>();
+            fx.Init(go.GetComponent<ProceduralImage>(), normal, hover);
         }
 
         private static void StyleTile(State s, Transform tile)
@@ -1063,7 +1065,8 @@ namespace Customizations
             Strip<HoverEvent>(go);
             Strip<Button>(go);
             // Keeps any layout group from moving the square; it is placed by hand.
-            LayoutElement le = go.GetComponent<LayoutElement>() ?? go.AddComponent<LayoutElement>();
+            LayoutElement le = go.GetComponent<LayoutElement>();
+            if (le == null) le = go.AddComponent<LayoutElement>();
             le.ignoreLayout = true;
 
             Transform raw = go.transform.Find("Image");              // the vanilla highlight image

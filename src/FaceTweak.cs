@@ -120,7 +120,8 @@ internal static class FaceApply
             float s = comp.scale * eq.scaleM * p.Scale;
             t.localScale = new Vector3(mirror * s, s, s);
 
-            var tw = t.GetComponent<FaceTweak>() ?? t.gameObject.AddComponent<FaceTweak>();
+            var tw = t.GetComponent<FaceTweak>();
+            if (tw == null) tw = t.gameObject.AddComponent<FaceTweak>();
             tw.Rotation = p.Rotation;
             // On a mirrored part the angle is negated, e.g. 30 becomes -30.
             t.localEulerAngles = new Vector3(0f, 0f, p.Rotation * mirror);

@@ -38,6 +38,9 @@ internal class HoldRepeat : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
     private void Update()
     {
         if (!held || Time.unscaledTime < next) return;
+        var b = GetComponent<Button>();
+        // A button disabled while held stops repeating, as a disabled one never starts.
+        if (b != null && !b.interactable) { held = false; return; }
         next = Time.unscaledTime + 0.05f;
         action?.Invoke();
     }

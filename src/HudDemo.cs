@@ -115,6 +115,8 @@ internal class HudDemo : MonoBehaviour
     private float builtW, builtH;
 
     private Transform staging;
+    // The plain trail material, made once and shared by the bullets of every rebuild.
+    private Material plainTrail;
     private PlayerSkin skin;
     private SpriteRenderer body;
     private Transform bodyT;
@@ -515,7 +517,8 @@ internal class HudDemo : MonoBehaviour
                 r.maskInteraction = SpriteMaskInteraction.VisibleInsideMask;
             }
         }
-        var mask = bodyT.GetComponent<SpriteMask>() ?? bodyT.gameObject.AddComponent<SpriteMask>();
+        var mask = bodyT.GetComponent<SpriteMask>();
+        if (mask == null) mask = bodyT.gameObject.AddComponent<SpriteMask>();
         mask.sprite = body.sprite;
         // A custom range limits the mask to the sorting orders between the body's and one above
         // it, where the skin particles were just placed, so other sprites are not masked.
@@ -784,6 +787,7 @@ internal class HudDemo : MonoBehaviour
         }
 
         var tr = go.AddComponent<TrailRenderer>();
+        if (plainTrail == null) plainTrail = new Material(Shader.Find("Sprites/Default"));
         var src = P.trail;
         if (src != null)
         {
@@ -799,7 +803,7 @@ internal class HudDemo : MonoBehaviour
         {
             tr.time = 0.09f; tr.widthMultiplier = 0.13f;
             tr.widthCurve = AnimationCurve.Linear(0, 1, 1, 0);
-            tr.sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+            tr.sharedMaterial = plainTrail;
             tr.numCapVertices = 4;
             var g = new Gradient();
             g.SetKeys(new[] { new GradientColorKey(color, 0), new GradientColorKey(color, 1) },
@@ -807,7 +811,7 @@ internal class HudDemo : MonoBehaviour
             tr.colorGradient = g;
         }
         // Also covers a source trail that had no material.
-        if (tr.sharedMaterial == null) tr.sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+        if (tr.sharedMaterial == null) tr.sharedMaterial = plainTrail;
         tr.sortingLayerID = SortingLayer.NameToID("Default");
         tr.sortingOrder = 4;
         return go;

@@ -28,7 +28,8 @@ namespace Customizations
         {
             if (go == null) return;
             // One Pop per object; running again restarts it rather than adding a second.
-            Pop p = go.GetComponent<Pop>() ?? go.AddComponent<Pop>();
+            Pop p = go.GetComponent<Pop>();
+            if (p == null) p = go.AddComponent<Pop>();
             p.shake = go.GetComponent<ScaleShake>();
             // this pop OWNS the scale: a shake still ticking from a previous
             // tenant would fight it, so it is gated for the whole pop (cheap,

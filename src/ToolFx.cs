@@ -43,7 +43,8 @@ namespace Customizations
                 Inited = true;
             }
 
-            shake = GetComponent<ScaleShake>() ?? gameObject.AddComponent<ScaleShake>();
+            shake = GetComponent<ScaleShake>();
+            if (shake == null) shake = gameObject.AddComponent<ScaleShake>();
             shake.useTimeScale = false;
             shake.spring = 1.1f;
             shake.drag = 1f;

@@ -42,5 +42,15 @@ namespace Tests
             Assert.Equal(new[] { "30", "30" }, eyes);
             Assert.Equal(2, Regex.Matches(o, @"Eyes 3\(Clone\)[^>]*localScale=\(1\.5, 1\.5, 1\.5\)[^>]*flipX=True").Count);
         }
+
+        [Fact]
+        public void AFaceResetToItsDefaultsIsSentAgain()
+        {
+            string o = Example.Run(Example.NewRoot(), string.Join("\n",
+                "online 1", "editor", "wait 1", "click BIGGER", "click DONE", "wait 1", "round 1", "frames 5",
+                "editor", "wait 1", "click RESET FACE", "click DONE", "wait 1", "round 1", "frames 5", "quit", ""));
+            Assert.Contains("RPC to others: FaceNet.RPCA_Extras(0;0;0;0;0;0;0;0;0;3;0;0, 2|1,0,0,0|1,0,0,1|1,0,0,2|1,0,0,3|~,~,~,~,~,~,~,~)",
+                After(o, "round 1"));
+        }
     }
 }
