@@ -9,9 +9,9 @@ internal static class FaceNet
 {
     public static void Send(PlayerFace face)
     {
+        if (face == null) return;
         // Untouched extras are sent too, so a face reset to its defaults is reset for the receivers.
         var e = FaceStore.Get(face) ?? new FaceExtras();
-        if (face == null) return;
         NetworkingManager.RPC_Others(typeof(FaceNet), nameof(RPCA_Extras), FaceStore.Signature(face), e.Serialize());
     }
 
