@@ -1,16 +1,8 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection.Emit;
-using BepInEx;
 using HarmonyLib;
-using TMPro;
-using UnboundLib;
 using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.UI;
-using Debug = UnityEngine.Debug;
 
 namespace Customizations;
 

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
-using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
-using Photon.Pun;
 using UnboundLib;
 using UnboundLib.Utils;
 using UnboundLib.Utils.UI;
