@@ -58,7 +58,7 @@ internal static class CharacterCreatorDragging_DoMouse
                 dragged.position += (Vector3)(mouse - ___lastMouse);
                 // Kept within the configured range around the middle of the face, as the game's own
                 // drag keeps it within 4.5.
-                dragged.localPosition = (Vector2)Vector2.ClampMagnitude((Vector2)dragged.localPosition, Limit());
+                dragged.localPosition = Vector2.ClampMagnitude((Vector2)dragged.localPosition, Limit());
             }
             ___lastMouse = mouse;
         }

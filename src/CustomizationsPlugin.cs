@@ -242,7 +242,7 @@ namespace Customizations
                     string text = HudColors.Clean(it.from.Value);
                     if (text == null || pf == null) continue;
                     // leave a part alone when the old value is the same colour it already is
-                    if (HudColors.Resolve(it.part, null).HasValue && (Vector4)HudColors.Resolve(it.part, null).Value == (Vector4)HudColors.Parse(text).Value) continue;
+                    if (HudColors.Resolve(it.part, null).HasValue && HudColors.Resolve(it.part, null).Value == HudColors.Parse(text).Value) continue;
                     FaceStore.GetOrCreate(pf).Colors[(int)it.part] = text;
                     moved++;
                 }

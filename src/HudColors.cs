@@ -101,7 +101,7 @@ namespace Customizations
                 var p = Parse(list[i].Item2);
                 // Both sides went through Parse, which forces alpha to 1, so "ff3b30" and
                 // "#FF3B30" both land on Red.
-                if (p.HasValue && (Vector4)p.Value == (Vector4)c.Value) return i;
+                if (p.HasValue && p.Value == c.Value) return i;
             }
             return -1;
         }

@@ -1024,7 +1024,7 @@ internal class HudDemo : MonoBehaviour
             // written back.
             var ps = new ParticleSystem.Particle[p.main.maxParticles];
             var n = p.GetParticles(ps);
-            for (var i = 0; i < n; i++) ps[i].startColor = (Color32)white;
+            for (var i = 0; i < n; i++) ps[i].startColor = white;
             p.SetParticles(ps, n);
         }
     }

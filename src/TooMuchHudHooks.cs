@@ -130,7 +130,7 @@ internal static class TooMuchHudHooks
             Color? tint = isHealing
                 ? Styles.For(shown).Heal
                 : (HealthHandler_DoDamage.LastAttacker.TryGetValue(shown, out Player attacker) && attacker != null
-                    ? Styles.For(attacker).Damage : (Color?)null);
+                    ? Styles.For(attacker).Damage : null);
             // c is passed by ref, so this replaces the colour before the original SpawnText uses
             // it.
             if (tint.HasValue) c = tint.Value;
