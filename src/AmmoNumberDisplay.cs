@@ -181,14 +181,14 @@ namespace Customizations
                 ring.enabled = false;
             }
 
-            GameObject go2 = new GameObject("Text", typeof(RectTransform));
-            go2.layer = rootGo.layer;
-            textRt = (RectTransform)go2.transform;
+            GameObject textGo = new GameObject("Text", typeof(RectTransform));
+            textGo.layer = rootGo.layer;
+            textRt = (RectTransform)textGo.transform;
             textRt.SetParent(rootT, false);
             textRt.anchorMin = textRt.anchorMax = textRt.pivot = new Vector2(0.5f, 0.5f);
             textRt.anchoredPosition = Vector2.zero;
             textRt.sizeDelta = new Vector2(blockHeight * 8f, blockHeight * 3f);
-            text = go2.AddComponent<TextMeshProUGUI>();
+            text = textGo.AddComponent<TextMeshProUGUI>();
             text.alignment = TextAlignmentOptions.Center;
             text.enableWordWrapping = false;
             text.overflowMode = TextOverflowModes.Overflow;
@@ -441,10 +441,10 @@ namespace Customizations
         // their closest distance off it. Re-measured for a while after the block count changes.
         private void Measure(float dt)
         {
-            int child = blocks.childCount;
-            if (child != lastChildCount)
+            int count = blocks.childCount;
+            if (count != lastChildCount)
             {
-                lastChildCount = child;
+                lastChildCount = count;
                 // After the block count changes, wait three frames, then sample for 45.
                 skipFrames = 3;
                 measureFrames = 45;
@@ -460,7 +460,7 @@ namespace Customizations
                 Vector3 side = new Vector3(-pole.y, pole.x, 0f);
                 float minA = float.MaxValue, maxA = float.MinValue, minP = float.MaxValue;
                 int n = 0;
-                for (int i = 0; i < child; i++)
+                for (int i = 0; i < count; i++)
                 {
                     Transform blk = blocks.GetChild(i);
                     if (!blk.gameObject.activeSelf) continue;

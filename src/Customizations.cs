@@ -119,16 +119,15 @@ namespace Customizations
         {
             var rs = root.GetComponentsInChildren<Renderer>(true);
             if (rs.Length == 0) return;
-            // Despite its name, this holds the lowest sorting order in the subtree.
-            int high = int.MaxValue;
-            foreach (var r in rs) high = Mathf.Min(high, r.sortingOrder);
+            int lowest = int.MaxValue;
+            foreach (var r in rs) lowest = Mathf.Min(lowest, r.sortingOrder);
             int layer = SortingLayer.NameToID("Default");
             foreach (var r in rs)
             {
                 r.sortingLayerID = layer;
                 // With orders 5, 7 and 40 and from = 100, the results are 100, 102 and 120,
                 // because 35 is clamped to 20.
-                r.sortingOrder = from + Mathf.Clamp(r.sortingOrder - high, 0, 20);
+                r.sortingOrder = from + Mathf.Clamp(r.sortingOrder - lowest, 0, 20);
             }
             foreach (var c in root.GetComponentsInChildren<Canvas>(true))
             {

@@ -271,18 +271,18 @@ namespace Customizations
             Pop.Run(s.gridPanel.gameObject, CardDelay, 0.45f);
             if (s.demo != null) Pop.Run(s.demo.gameObject, CardDelay, 0.45f);
             if (s.credit != null) Pop.Run(s.credit.gameObject, CardDelay, 0.45f);
-            var kids = new List<(GameObject go, Vector3? a)>();
+            var kids = new List<(GameObject go, Vector3? rest)>();
             // A square's rest scale is its k, because squares are full tiles scaled down to the
             // row.
             foreach (FaceSlot f in s.slots) if (f.tile != null) kids.Add((f.tile.gameObject, new Vector3(f.k, f.k, 1f)));
             for (int i = 0; i < s.categories.childCount; i++) kids.Add((s.categories.GetChild(i).gameObject, null));
             kids.Add((s.done.gameObject, null));
             for (int i = 0; i < kids.Count; i++)
-                Pop.Run(kids[i].go, RevealStart + i * RevealStep, RevealTime, kids[i].a != null ? kids[i].a : RestOf(kids[i].go));
-            int tools = s.slots.Count;
+                Pop.Run(kids[i].go, RevealStart + i * RevealStep, RevealTime, kids[i].rest ?? RestOf(kids[i].go));
+            int squares = s.slots.Count;
             // The squares come first and then the tabs in the reveal list, so slot count + active
             // tab is the picked tab's own index. The frame pops at the same moment as its tab.
-            Pop.Run(s.highlight.gameObject, RevealStart + (tools + Mathf.Clamp(s.activeTab, 0, 3)) * RevealStep, RevealTime);
+            Pop.Run(s.highlight.gameObject, RevealStart + (squares + Mathf.Clamp(s.activeTab, 0, 3)) * RevealStep, RevealTime);
             // RevealTools continues the stagger after these entries.
             s.revealNext = kids.Count;
             // the tiles already in the list come in; any other list arrives by paging
@@ -298,13 +298,13 @@ namespace Customizations
             // Carries on the entrance stagger. With 8 squares, 4 tabs and SAVE, the next slot is
             // 0.16 + 13 × 0.022 = 0.446 s after opening. If the buttons appear at clock 0.30, the
             // first one waits 0.146 s; if they appear after 0.446 s, they start at once.
-            float now = Mathf.Max(0f, RevealStart + s.revealNext * RevealStep - s.clock);
+            float delay = Mathf.Max(0f, RevealStart + s.revealNext * RevealStep - s.clock);
             int i = 0;
             foreach (Transform ch in root)
             {
                 // Inactive buttons are skipped and not counted, so the stagger has no gaps.
                 if (!ch.gameObject.activeSelf) continue;
-                Pop.Run(ch.gameObject, now + i * RevealStep, RevealTime, RestOf(ch.gameObject));
+                Pop.Run(ch.gameObject, delay + i * RevealStep, RevealTime, RestOf(ch.gameObject));
                 i++;
             }
         }
@@ -900,7 +900,7 @@ namespace Customizations
                     && RectTransformUtility.RectangleContainsScreenPoint(t, mp, cam)) { hit = i; break; }
             }
             float dt = Dt;
-            Color accent = Color.Lerp(TileColor, s.accent, 0.35f);    // the same hover tint the item grid uses
+            Color hoverColor = Color.Lerp(TileColor, s.accent, 0.35f);    // the same hover tint the item grid uses
             for (int i = 0; i < s.slots.Count; i++)
             {
                 FaceSlot f = s.slots[i];
@@ -908,7 +908,7 @@ namespace Customizations
                 f.hover = Mathf.MoveTowards(f.hover, i == hit ? 1f : 0f, dt / 0.12f);
                 if (f.bg != null)
                 {
-                    Color cr = Color.Lerp(TileColor, accent, f.hover);
+                    Color cr = Color.Lerp(TileColor, hoverColor, f.hover);
                     if (f.bg.color != cr) f.bg.color = cr;
                 }
             }
@@ -1002,7 +1002,7 @@ namespace Customizations
                 if (s.slots[i].tile != null) UnityEngine.Object.Destroy(s.slots[i].tile.gameObject);
                 s.slots.RemoveAt(i);
             }
-            float src0 = s.grid.cellSize.x > 1f ? s.grid.cellSize.x : 43f;
+            float tileSize = s.grid.cellSize.x > 1f ? s.grid.cellSize.x : 43f;
             // With 8 faces, (280 − 28) / 8 = 31.5, so squares are 26 and the row is 8 × 26 + 7 × 4
             // = 236 wide. n is at least 1 here, so there's no division by zero.
             float cell = Mathf.Min(SlotMax, (LeftW - SlotGap * (n - 1)) / n);
@@ -1017,11 +1017,11 @@ namespace Customizations
                 if (f.tile == null) MakeSlot(s, f, i, src);
                 if (f.tile == null) continue;
                 // Squares are built at the source tile's size and then scaled. 26 / 43 ≈ 0.60.
-                f.k = cell / src0;
+                f.k = cell / tileSize;
                 RectTransform rt = f.tile;
                 rt.anchorMin = rt.anchorMax = new Vector2(0f, 1f);
                 rt.pivot = new Vector2(0.5f, 0.5f);
-                rt.sizeDelta = new Vector2(src0, src0);
+                rt.sizeDelta = new Vector2(tileSize, tileSize);
                 rt.localScale = new Vector3(f.k, f.k, 1f);
                 // Square i is centred at i × (cell + 4) + cell / 2 from the row's left.
                 rt.anchoredPosition = new Vector2(i * (cell + CellGap) + cell * 0.5f, -cell * 0.5f);
@@ -1221,14 +1221,14 @@ namespace Customizations
                 PlayerFace face = h.playerFaces[i];
                 if (f.eq != null && face != null)
                 {
-                    FaceExtras ex = FaceStore.Get(face);
+                    FaceExtras extras = FaceStore.Get(face);
                     // The signature covers the base face and its extras, so a change to either
                     // redraws the square.
-                    string sig = FaceStore.Signature(face) + "|" + (ex != null ? ex.Serialize() : "");
+                    string sig = FaceStore.Signature(face) + "|" + (extras != null ? extras.Serialize() : "");
                     if (sig == f.shows) continue;
                     f.shows = sig;                                   // remember what is drawn, even if drawing fails
                     try { f.eq.EquipFace(face); }
-                    catch (Exception ex2) { if (errors++ < 5) CustomizationsPlugin.Log.LogWarning("Could not draw saved face " + (i + 1) + ": " + ex2.Message); }
+                    catch (Exception ex) { if (errors++ < 5) CustomizationsPlugin.Log.LogWarning("Could not draw saved face " + (i + 1) + ": " + ex.Message); }
                 }
             }
         }

@@ -26,20 +26,20 @@ internal class FaceExtras
     public const float MinScale = 0.2f;
     public const float MaxScale = 3f;
 
-    public readonly PartTweak[] P = new PartTweak[Parts];
+    public readonly PartTweak[] Tweaks = new PartTweak[Parts];
     // Colour overrides; null means the face's own colour.
     public readonly string[] Colors = new string[8];
 
     public FaceExtras()
     {
         // A part's default order is its own index, which IsDefault checks against.
-        for (int i = 0; i < Parts; i++) P[i] = new PartTweak { Order = i };
+        for (int i = 0; i < Parts; i++) Tweaks[i] = new PartTweak { Order = i };
     }
 
     public FaceExtras Clone()
     {
         var copy = new FaceExtras();
-        for (int i = 0; i < Parts; i++) copy.P[i] = P[i].Clone();
+        for (int i = 0; i < Parts; i++) copy.Tweaks[i] = Tweaks[i].Clone();
         // The entries are strings, so copying the references gives an independent array.
         Array.Copy(Colors, copy.Colors, Colors.Length);
         return copy;
@@ -51,7 +51,7 @@ internal class FaceExtras
         {
             for (int i = 0; i < Parts; i++)
             {
-                var p = P[i];
+                var p = Tweaks[i];
                 // A part counts as untouched only at scale 1, rotation 0, no flip and order equal
                 // to its index.
                 if (p.Scale != 1f || p.Rotation != 0f || p.Flip || p.Order != i) return false;
@@ -77,7 +77,7 @@ internal class FaceExtras
     // "2|" prefix marks the form with the Colors block: saves in the older "1|" form
     // still load, they just have no colours.
     public string Serialize() =>
-        "2|" + string.Join("|", P.Select(p => string.Format(CultureInfo.InvariantCulture,
+        "2|" + string.Join("|", Tweaks.Select(p => string.Format(CultureInfo.InvariantCulture,
             "{0:R},{1:R},{2},{3}", p.Scale, p.Rotation, p.Flip ? 1 : 0, p.Order))) + "|" + ColorKey();
 
     public static FaceExtras Parse(string s)
@@ -98,10 +98,10 @@ internal class FaceExtras
             {
                 var f = fields[i + 1].Split(',');
                 // Out-of-range numbers are clamped, not rejected.
-                extras.P[i].Scale    = Mathf.Clamp(float.Parse(f[0], CultureInfo.InvariantCulture), MinScale, MaxScale);
-                extras.P[i].Rotation = Mathf.Clamp(float.Parse(f[1], CultureInfo.InvariantCulture), -180f, 180f);
-                extras.P[i].Flip     = f[2] == "1";
-                extras.P[i].Order    = int.Parse(f[3], CultureInfo.InvariantCulture);
+                extras.Tweaks[i].Scale    = Mathf.Clamp(float.Parse(f[0], CultureInfo.InvariantCulture), MinScale, MaxScale);
+                extras.Tweaks[i].Rotation = Mathf.Clamp(float.Parse(f[1], CultureInfo.InvariantCulture), -180f, 180f);
+                extras.Tweaks[i].Flip     = f[2] == "1";
+                extras.Tweaks[i].Order    = int.Parse(f[3], CultureInfo.InvariantCulture);
             }
             extras.FixOrders();
             if (v2)
@@ -119,7 +119,7 @@ internal class FaceExtras
     public void FixOrders()
     {
         // Ties keep index order. For example, orders 5,5,-1,9 become ranks 1,2,0,3.
-        var ordered = Enumerable.Range(0, Parts).OrderBy(i => P[i].Order).ThenBy(i => i).ToList();
-        for (int rank = 0; rank < Parts; rank++) P[ordered[rank]].Order = rank;
+        var ordered = Enumerable.Range(0, Parts).OrderBy(i => Tweaks[i].Order).ThenBy(i => i).ToList();
+        for (int rank = 0; rank < Parts; rank++) Tweaks[ordered[rank]].Order = rank;
     }
 }

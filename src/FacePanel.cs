@@ -285,7 +285,7 @@ namespace Customizations {
 
         private PartTweak EditPart() {
             // The face gets stored extras on its first edit.
-            return FaceStore.GetOrCreate(creator.currentPlayerFace).P[part];
+            return FaceStore.GetOrCreate(creator.currentPlayerFace).Tweaks[part];
         }
 
         private void Changed() {
@@ -323,7 +323,7 @@ namespace Customizations {
         private List<int> AdjustableByLayer(FaceExtras e) {
             // Body parts are left out, so layer numbers and moves count only the parts that can be
             // edited.
-            return Enumerable.Range(0, 4).Where(i => !FaceApply.IsBodyPart(equipper, i)).OrderBy(i => e.P[i].Order).ToList();
+            return Enumerable.Range(0, 4).Where(i => !FaceApply.IsBodyPart(equipper, i)).OrderBy(i => e.Tweaks[i].Order).ToList();
         }
 
         private void MoveLayer(int dir) {
@@ -335,12 +335,12 @@ namespace Customizations {
             // At either end of the list, or when the part isn't in it, nothing moves.
             if (i < 0 || j < 0 || j >= parts.Count) return;
             int o = parts[j];
-            PartTweak mine = e.P[part];
-            PartTweak other = e.P[o];
+            PartTweak mine = e.Tweaks[part];
+            PartTweak other = e.Tweaks[o];
             // Swaps only the two Order values. The others keep theirs, so gaps or duplicates in
             // Order carry over.
             int t = other.Order;
-            int tj = e.P[part].Order;
+            int tj = e.Tweaks[part].Order;
             mine.Order = t;
             other.Order = tj;
             Changed();
@@ -363,7 +363,7 @@ namespace Customizations {
         private void ResetPart() {
             if (!PartEditable()) return;
             FaceExtras e = FaceStore.GetOrCreate(creator.currentPlayerFace);
-            PartTweak p = e.P[part];
+            PartTweak p = e.Tweaks[part];
             p.Scale = 1f; p.Rotation = 0f; p.Flip = false;
             DefaultLayer(e, part);
             PutBack(part);
@@ -399,9 +399,9 @@ namespace Customizations {
             // Unlike AdjustableByLayer, this includes body parts, and afterwards Order is
             // renumbered 0..3. Example: p = 1 is inserted after the one index below it, at
             // position 1, whatever the others' order.
-            List<int> rest = Enumerable.Range(0, 4).Where(i => i != p).OrderBy(i => e.P[i].Order).ToList();
+            List<int> rest = Enumerable.Range(0, 4).Where(i => i != p).OrderBy(i => e.Tweaks[i].Order).ToList();
             rest.Insert(rest.Count(i => i < p), p);
-            for (int i = 0; i < rest.Count; i++) e.P[rest[i]].Order = i;
+            for (int i = 0; i < rest.Count; i++) e.Tweaks[rest[i]].Order = i;
         }
 
         private string ColorToken(HudPart k) {
@@ -448,7 +448,7 @@ namespace Customizations {
             } else if (tr == null) {
                 info = "FACE  NOTHING ON THIS PART";
             } else {
-                PartTweak p = e.P[part];
+                PartTweak p = e.Tweaks[part];
                 List<int> layers = AdjustableByLayer(e);
                 int layer = layers.IndexOf(part);
                 info = "FACE  " + p.Scale.ToString("0.00", CultureInfo.InvariantCulture) + "x  " +
@@ -623,9 +623,9 @@ namespace Customizations {
             float doneRight = Mathf.Max(minL.x, maxL.x);
             float doneY = Mathf.Min(minL.y, maxL.y);
             float doneH = Mathf.Abs(maxL.y - minL.y);
-            float width0 = doneRight - doneX;
+            float doneW = doneRight - doneX;
             // A collapsed DONE yields null. That is not cached, so the build is tried again later.
-            if (width0 < 1f || doneH < 1f) return null;
+            if (doneW < 1f || doneH < 1f) return null;
 
             Canvas rootCanvas = done.GetComponentInParent<Canvas>();
             if (rootCanvas != null) rootCanvas = rootCanvas.rootCanvas;
@@ -637,20 +637,20 @@ namespace Customizations {
                 : Camera.main;
 
             // the screen's bottom-left corner in the parent's space
-            float screenLeft = doneX - width0 * 6f;
+            float screenLeft = doneX - doneW * 6f;
             float screenBottom = doneY - doneH * 20f;
             if (RectTransformUtility.ScreenPointToLocalPointInRectangle(parent, Vector2.zero, cam, out Vector2 sp)) {
                 screenLeft = sp.x;
                 screenBottom = sp.y;
             }
             // the group stops before the item grid
-            float gridX = doneRight + width0 * 3f;
+            float gridX = doneRight + doneW * 3f;
             Transform items = c.transform.Find("Canvas/Items");
             if (items != null && ChildBounds(items, parent, out Rect itemBounds) && itemBounds.xMin > doneX)
                 gridX = itemBounds.xMin;
 
             const float pad = 10f, colG = 6f;
-            float panelW = Mathf.Max(width0, 200f);
+            float panelW = Mathf.Max(doneW, 200f);
             float colW = (panelW - colG) / 2f;
             // Button height tracks DONE's height but caps at 30 before scaling. Example: doneH 40
             // gives 20.4 and a row gap of about 5.7.
@@ -709,7 +709,7 @@ namespace Customizations {
 
             var ui = new Ui { root = root, canvas = rootCanvas, done = doneRt };
 
-            float c0 = colW + colG;                   // second column's x
+            float col2X = colW + colG;                // second column's x
 
             // The holder stays inactive, so clones made under it are inactive and their Awake and
             // OnEnable don't run until Copy has stripped them and moved them under root. The
@@ -735,19 +735,19 @@ namespace Customizations {
                 y += selectorH + sectionGap;
                 // Size and turn buttons repeat while held; the rest fire once per click.
                 ui.partButtons.Add(Tool("SMALLER", () => Scale(1f / SizeStep), true, 0f, y));
-                ui.partButtons.Add(Tool("BIGGER", () => Scale(SizeStep), true, c0, y));
+                ui.partButtons.Add(Tool("BIGGER", () => Scale(SizeStep), true, col2X, y));
                 y += panelH + rowG;
                 ui.partButtons.Add(Tool("TURN LEFT", () => Turn(TurnStep), true, 0f, y));
-                ui.partButtons.Add(Tool("TURN RIGHT", () => Turn(-TurnStep), true, c0, y));
+                ui.partButtons.Add(Tool("TURN RIGHT", () => Turn(-TurnStep), true, col2X, y));
                 y += panelH + rowG;
                 ui.partButtons.Add(Tool("SEND BACK", () => MoveLayer(-1), false, 0f, y));
-                ui.partButtons.Add(Tool("BRING FRONT", () => MoveLayer(1), false, c0, y));
+                ui.partButtons.Add(Tool("BRING FRONT", () => MoveLayer(1), false, col2X, y));
                 y += panelH + rowG;
                 ui.partButtons.Add(Tool("FLIP", ToggleFlip, false, 0f, y));
-                ui.partButtons.Add(Tool("CENTER", CenterPart, false, c0, y));
+                ui.partButtons.Add(Tool("CENTER", CenterPart, false, col2X, y));
                 y += panelH + rowG;
                 ui.partButtons.Add(Tool("RESET PART", ResetPart, false, 0f, y));
-                ui.resetAll = Tool("RESET FACE", ResetAll, false, c0, y);
+                ui.resetAll = Tool("RESET FACE", ResetAll, false, col2X, y);
                 // The colour band starts at the height set aside for the parts section, not where
                 // y ended.
                 y = partsH + bandPad;
@@ -756,7 +756,7 @@ namespace Customizations {
                 for (int i = 0; i < ColorOrder.Length; i++) {
                     HudPart k = ColorOrder[i];
                     // k is declared inside the loop, so each closure keeps its own HudPart.
-                    Button col = Tool("", () => CycleColor(k), false, (i % 2 == 0 ? 0f : c0), y);
+                    Button col = Tool("", () => CycleColor(k), false, (i % 2 == 0 ? 0f : col2X), y);
                     Live(ui, col, () => HudColors.Label(k, ColorToken(k)));
                     ui.colorButtons.Add(col);
                     // Two colour buttons per row. An odd count still needs the last row advanced,
@@ -796,7 +796,7 @@ namespace Customizations {
             // 0 means no fixed size, so Refresh fits these labels one by one.
             if (ui.colorSize == float.MaxValue) ui.colorSize = 0f;
 
-            CustomizationsPlugin.Log.LogInfo($"Face buttons added under '{done.name}' (x {doneX:F0}..{doneRight:F0}, {width0:F0} x {doneH:F0}) in '{parent.name}': " +
+            CustomizationsPlugin.Log.LogInfo($"Face buttons added under '{done.name}' (x {doneX:F0}..{doneRight:F0}, {doneW:F0} x {doneH:F0}) in '{parent.name}': " +
                 $"group x {groupX:F0}..{groupX + maxW * toolScale:F0}, item grid at {gridX:F0}, screen left {screenLeft:F0} bottom {screenBottom:F0}, " +
                 $"top {groupTop:F0}, {groupH * toolScale:F0} tall, scale {toolScale:F2}; buttons {colW:F0} x {panelH:F0}.");
             return ui;

@@ -110,7 +110,7 @@ internal static class FaceApply
             var t = FindPart(eq, part);
             if (t == null || IsBody(t.gameObject)) return;   // never tweak a body
             var comp = t.GetComponent<CharacterItem>();
-            var p = e.P[part];
+            var p = e.Tweaks[part];
 
             // The game mirrors on the x scale's sign, so the scale keeps that sign and the
             // rotation turns with it.

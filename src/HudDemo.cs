@@ -500,8 +500,8 @@ internal class HudDemo : MonoBehaviour
         var parts = go.GetComponentsInChildren<ParticleSystem>(true);
         if (parts.Length == 0) { UnityEngine.Object.Destroy(go); return; }
 
-        var canvasLayer = body.sortingLayerID;
-        var canvasOrder = body.sortingOrder;
+        var bodyLayer = body.sortingLayerID;
+        var bodyOrder = body.sortingOrder;
         foreach (var particles in parts)
         {
             var main = particles.main;
@@ -512,8 +512,8 @@ internal class HudDemo : MonoBehaviour
             var r = particles.GetComponent<ParticleSystemRenderer>();
             if (r != null)
             {
-                r.sortingLayerID = canvasLayer;
-                r.sortingOrder = canvasOrder + 1;
+                r.sortingLayerID = bodyLayer;
+                r.sortingOrder = bodyOrder + 1;
                 r.maskInteraction = SpriteMaskInteraction.VisibleInsideMask;
             }
         }
@@ -523,10 +523,10 @@ internal class HudDemo : MonoBehaviour
         // A custom range limits the mask to the sorting orders between the body's and one above
         // it, where the skin particles were just placed, so other sprites are not masked.
         mask.isCustomRangeActive = true;
-        mask.frontSortingLayerID = canvasLayer;
-        mask.frontSortingOrder = canvasOrder + 1;
-        mask.backSortingLayerID = canvasLayer;
-        mask.backSortingOrder = canvasOrder;
+        mask.frontSortingLayerID = bodyLayer;
+        mask.frontSortingOrder = bodyOrder + 1;
+        mask.backSortingLayerID = bodyLayer;
+        mask.backSortingOrder = bodyOrder;
 
         var st = go.transform;
         // The prefab's own local scale is kept and multiplied by the fit factor below.
@@ -536,11 +536,11 @@ internal class HudDemo : MonoBehaviour
         st.localRotation = Quaternion.identity;
         // From local scales: while the card pops in its scale is 0, and lossy scales divide to nothing.
         var playerScale = Mathf.Abs(bodyT.localScale.x * bodyT.parent.localScale.x);
-        var round = P.skinRatio * P.bodySize;
+        var skinSize = P.skinRatio * P.bodySize;
         // Scales the skin so its size relative to the body matches the prefab's. For example, with
         // skinRatio 0.8, bodySize 1.24 and the Face drawn at 2 world units per demo unit, the
         // factor is 0.992 / 2 ≈ 0.5.
-        st.localScale = scale * (round / Mathf.Max(1e-6f, playerScale));
+        st.localScale = scale * (skinSize / Mathf.Max(1e-6f, playerScale));
 
         // Restarted after the move so no particles are left from their spawn position.
         foreach (var particles in parts) { particles.Clear(true); particles.Play(true); }
@@ -683,29 +683,29 @@ internal class HudDemo : MonoBehaviour
 
         if (P.ring != null)
         {
-            var gg = UnityEngine.Object.Instantiate(P.ring, staging, false);
-            gg.name = "GameRing";
-            Visuals.Strip(gg, c => c is CurveAnimation);
-            Visuals.SetLayer(gg, gameObject.layer);
-            ringAnim = gg.GetComponent<CurveAnimation>();
+            var gameRingGo = UnityEngine.Object.Instantiate(P.ring, staging, false);
+            gameRingGo.name = "GameRing";
+            Visuals.Strip(gameRingGo, c => c is CurveAnimation);
+            Visuals.SetLayer(gameRingGo, gameObject.layer);
+            ringAnim = gameRingGo.GetComponent<CurveAnimation>();
             // The ring animation runs on unscaled time, like the rest of the demo.
             if (ringAnim != null) { ringAnim.useTimeScale = false; Visuals.Silence(ringAnim); }
-            gameRing = gg.GetComponent<Image>();
-            gameRingRt = gg.transform as RectTransform;
-            gg.transform.SetParent(ammoRoot, false);
+            gameRing = gameRingGo.GetComponent<Image>();
+            gameRingRt = gameRingGo.transform as RectTransform;
+            gameRingGo.transform.SetParent(ammoRoot, false);
             if (gameRing != null)
             {
                 // The game's ring stays hidden. Its fill, scale and alpha are read each frame to
                 // drive the visible copy.
                 gameRing.enabled = false;
                 // The visible ring is a separate image that follows the game's ring.
-                var rg = new GameObject("ReloadRing", typeof(RectTransform));
-                rg.layer = gameObject.layer;
-                ringRt = (RectTransform)rg.transform;
+                var ringGo = new GameObject("ReloadRing", typeof(RectTransform));
+                ringGo.layer = gameObject.layer;
+                ringRt = (RectTransform)ringGo.transform;
                 ringRt.SetParent(ammoRoot, false);
                 ringRt.pivot = ringRt.anchorMin = ringRt.anchorMax = new Vector2(0.5f, 0.5f);
                 ringRt.anchoredPosition = Vector2.zero;
-                ring = rg.AddComponent<Image>();
+                ring = ringGo.AddComponent<Image>();
                 ring.raycastTarget = false;
                 ring.sprite = gameRing.sprite;
                 ring.type = gameRing.type;
@@ -717,14 +717,14 @@ internal class HudDemo : MonoBehaviour
             }
         }
 
-        var txt = new GameObject("Text", typeof(RectTransform));
-        txt.layer = gameObject.layer;
-        textRt = (RectTransform)txt.transform;
+        var textGo = new GameObject("Text", typeof(RectTransform));
+        textGo.layer = gameObject.layer;
+        textRt = (RectTransform)textGo.transform;
         textRt.SetParent(ammoRoot, false);
         textRt.pivot = textRt.anchorMin = textRt.anchorMax = new Vector2(0.5f, 0.5f);
         textRt.anchoredPosition = Vector2.zero;
         textRt.sizeDelta = new Vector2(P.blockHeight * 8f, P.blockHeight * 3f);
-        ammoText = txt.AddComponent<TextMeshProUGUI>();
+        ammoText = textGo.AddComponent<TextMeshProUGUI>();
         ammoText.alignment = TextAlignmentOptions.Center;
         ammoText.enableWordWrapping = false;
         ammoText.overflowMode = TextOverflowModes.Overflow;
@@ -1150,13 +1150,13 @@ internal class HudDemo : MonoBehaviour
 
         if (ring == null || gameRing == null) return;
         var shouldShow = ringAnim != null && ringAnim.currentState == CurveAnimationUse.In;
-        var rs = gameRingRt != null ? Mathf.Abs(gameRingRt.localScale.x) : 1f;
+        var ringScale = gameRingRt != null ? Mathf.Abs(gameRingRt.localScale.x) : 1f;
         // maxPop remembers the game ring's largest scale. outTimer keeps the copy visible for 0.4
         // s after the ring starts to leave.
-        if (shouldShow) { maxPop = Mathf.Max(maxPop, rs); outTimer = 0.4f; }
+        if (shouldShow) { maxPop = Mathf.Max(maxPop, ringScale); outTimer = 0.4f; }
         else outTimer -= dt;
         // The copy shrinks with the game ring's scale as a fraction of its largest scale.
-        var popFrac = maxPop > 1e-4f ? Mathf.Clamp01(rs / maxPop) : 1f;
+        var popFrac = maxPop > 1e-4f ? Mathf.Clamp01(ringScale / maxPop) : 1f;
         var visible = shouldShow || outTimer > 0f;
         if (!visible || popFrac < 0.001f) { if (ring.enabled) ring.enabled = false; return; }
         if (!ring.enabled) ring.enabled = true;
@@ -1165,10 +1165,10 @@ internal class HudDemo : MonoBehaviour
         // The size is assigned only when it changes.
         if (ringRt.sizeDelta.x != diameter) ringRt.sizeDelta = new Vector2(diameter, diameter);
         ringRt.localScale = new Vector3(popFrac, popFrac, 1f);
-        var c2 = style.Ring ?? shine;   // default: the ring is coloured like the ammo number
+        var ringColor = style.Ring ?? shine;   // default: the ring is coloured like the ammo number
         // The game ring's alpha is used, so its fade carries over.
-        c2.a = gameRing.color.a;
-        ring.color = c2;
+        ringColor.a = gameRing.color.a;
+        ring.color = ringColor;
     }
 
     private void SetAmmoText()

@@ -14,7 +14,7 @@ namespace Customizations
         /// Slot i belongs to HudPart i. It holds resolved colors, not tokens, so GAME and SAME are
         /// already null here.
         /// </summary>
-        public readonly Color?[] C = new Color?[HudColors.Count];
+        public readonly Color?[] Colors = new Color?[HudColors.Count];
 
         /// <summary>
         /// Built from all-null tokens, yet not every slot is null: DAMAGE is red. One instance is
@@ -22,21 +22,21 @@ namespace Customizations
         /// </summary>
         public static readonly HudStyle Defaults = FromTokens(null);
 
-        public Color? Ammo          { get { return C[(int)HudPart.Ammo]; } }
-        public Color? Ring          { get { return C[(int)HudPart.Ring]; } }
-        public Color? Bar           { get { return C[(int)HudPart.Bar]; } }
-        public Color? BarBack       { get { return C[(int)HudPart.BarBack]; } }
-        public Color? BarDeplete    { get { return C[(int)HudPart.BarDeplete]; } }
-        public Color? Health        { get { return C[(int)HudPart.Health]; } }
-        public Color? Damage        { get { return C[(int)HudPart.Damage]; } }
-        public Color? Heal          { get { return C[(int)HudPart.Heal]; } }
+        public Color? Ammo          { get { return Colors[(int)HudPart.Ammo]; } }
+        public Color? Ring          { get { return Colors[(int)HudPart.Ring]; } }
+        public Color? Bar           { get { return Colors[(int)HudPart.Bar]; } }
+        public Color? BarBack       { get { return Colors[(int)HudPart.BarBack]; } }
+        public Color? BarDeplete    { get { return Colors[(int)HudPart.BarDeplete]; } }
+        public Color? Health        { get { return Colors[(int)HudPart.Health]; } }
+        public Color? Damage        { get { return Colors[(int)HudPart.Damage]; } }
+        public Color? Heal          { get { return Colors[(int)HudPart.Heal]; } }
 
         /// <summary>Resolved colors from per-part tokens (<c>tokens[i]</c> for <see cref="HudPart"/> <c>i</c>); null token = the part's home entry.</summary>
         public static HudStyle FromTokens(string[] tokens)
         {
             var s = new HudStyle();
             for (int i = 0; i < HudColors.Count; i++)
-                s.C[i] = HudColors.Resolve((HudPart)i, tokens != null && i < tokens.Length ? tokens[i] : null);
+                s.Colors[i] = HudColors.Resolve((HudPart)i, tokens != null && i < tokens.Length ? tokens[i] : null);
             return s;
         }
 
@@ -49,7 +49,7 @@ namespace Customizations
         {
             // The defaults serialise as "3|-|-|-|-|-|-|FF3B30|-", nine fields. A "-" tells the
             // receiver to use its own game color for that part.
-            return "3|" + string.Join("|", C.Select(c => c.HasValue ? ColorUtility.ToHtmlStringRGB(c.Value) : "-"));
+            return "3|" + string.Join("|", Colors.Select(c => c.HasValue ? ColorUtility.ToHtmlStringRGB(c.Value) : "-"));
         }
 
         public static HudStyle Parse(string s)
@@ -61,19 +61,19 @@ namespace Customizations
             {
                 // An unreadable field becomes null rather than rejecting the whole message. Fields
                 // past the ninth are ignored.
-                for (int i = 0; i < HudColors.Count; i++) st.C[i] = Slot(f[i + 1]);
+                for (int i = 0; i < HudColors.Count; i++) st.Colors[i] = Slot(f[i + 1]);
                 return st;
             }
             // Parts the older layouts lack stay null. "1" never sets RING, and neither does a "2"
             // with only six fields.
             if ((f[0] == "1" || f[0] == "2") && f.Length >= 6)  // AMMO|BAR|HEALTH|DAMAGE|HEAL[|RING]
             {
-                st.C[(int)HudPart.Ammo] = Slot(f[1]);
-                st.C[(int)HudPart.Bar] = Slot(f[2]);
-                st.C[(int)HudPart.Health] = Slot(f[3]);
-                st.C[(int)HudPart.Damage] = Slot(f[4]);
-                st.C[(int)HudPart.Heal] = Slot(f[5]);
-                if (f[0] == "2" && f.Length >= 7) st.C[(int)HudPart.Ring] = Slot(f[6]);
+                st.Colors[(int)HudPart.Ammo] = Slot(f[1]);
+                st.Colors[(int)HudPart.Bar] = Slot(f[2]);
+                st.Colors[(int)HudPart.Health] = Slot(f[3]);
+                st.Colors[(int)HudPart.Damage] = Slot(f[4]);
+                st.Colors[(int)HudPart.Heal] = Slot(f[5]);
+                if (f[0] == "2" && f.Length >= 7) st.Colors[(int)HudPart.Ring] = Slot(f[6]);
                 return st;
             }
             // An unknown version or too few fields; the receiver then keeps whatever it already

@@ -90,8 +90,8 @@ namespace Tests
             const string s = "2|1.5,30,1,0|1,0,0,1|1,0,0,2|1,0,0,3|#FF3B30,~,~,~,~,~,~,~";
             FaceExtras a = FaceExtras.Parse(s), b = a.Clone();
             Assert.Equal(s, b.Serialize());
-            b.P[0].Scale = 2f;
-            b.P[1].Flip = true;
+            b.Tweaks[0].Scale = 2f;
+            b.Tweaks[1].Flip = true;
             b.Colors[0] = null;
             Assert.Equal(s, a.Serialize());
         }
