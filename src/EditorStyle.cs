@@ -421,7 +421,6 @@ namespace Customizations
             // 43 is used when the grid has no usable cell size.
             float cell = s.grid.cellSize.x > 1f ? s.grid.cellSize.x : 43f;
             s.tile = cell + CellGap;
-            float gap = ColumnGap;
 
             s.top = lo.y + h * 0.90f;
             float gridTop = s.top - TabH - 16f, gridBottom = lo.y + h * 0.15f;
@@ -432,18 +431,18 @@ namespace Customizations
             // reserve 390 − (−186) = 576, and (576 + 4) / 47 gives 12 rows. Never fewer than 3.
             s.visibleRows = Mathf.Max(3, Mathf.FloorToInt((reserve + CellGap) / s.tile));
             // the grid takes most of the window (square-ish tiles); leftover width is centred
-            int maxCols = Mathf.Clamp(Mathf.FloorToInt((w - gap * 2f - LeftW - ColumnGap + CellGap) / s.tile), 8, 20);
+            int maxCols = Mathf.Clamp(Mathf.FloorToInt((w - ColumnGap * 2f - LeftW - ColumnGap + CellGap) / s.tile), 8, 20);
             // At least 14 columns, or enough that the longest list fits in the visible rows. With
             // 120 items over 12 rows that is 10, so 14 wins, and gridW is 14 × 47 − 4 = 654.
             s.cols = Mathf.Clamp(Mathf.Max(14, Mathf.CeilToInt(MaxItems() / (float)s.visibleRows)), 8, maxCols);
             s.gridW = s.cols * s.tile - CellGap;
 
-            float cardW = LeftW + gap + s.gridW;
+            float cardW = LeftW + ColumnGap + s.gridW;
             float cardX = (lo.x + hi.x) * 0.5f;                              // centred
             // A card width of 280 + 40 + 654 = 974 centred on 0 puts the left edge at −487 and the
             // grid at −167.
             s.left = cardX - cardW * 0.5f;
-            s.gridX = s.left + LeftW + gap;
+            s.gridX = s.left + LeftW + ColumnGap;
             gridTop = s.gridTop = s.top - TabH - 16f;
 
             // Category row over the grid: four equal tabs, a tab gap apart.
@@ -566,10 +565,9 @@ namespace Customizations
 
             foreach (Transform cat in s.categories)
             {
-                Component c = cat;
-                ProceduralImage cp = c.GetComponent<ProceduralImage>();
+                ProceduralImage cp = cat.GetComponent<ProceduralImage>();
                 MakeRounded(cp, 13f, TabColor);
-                foreach (TMP_Text t in c.GetComponentsInChildren<TMP_Text>(true))
+                foreach (TMP_Text t in cat.GetComponentsInChildren<TMP_Text>(true))
                 {
                     t.color = TabText;
                     t.fontSize = 13f;

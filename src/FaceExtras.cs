@@ -28,7 +28,7 @@ internal class FaceExtras
 
     public readonly PartTweak[] Tweaks = new PartTweak[Parts];
     // Colour overrides; null means the face's own colour.
-    public readonly string[] Colors = new string[8];
+    public readonly string[] Colors = new string[HudColors.Count];
 
     public FaceExtras()
     {
@@ -107,7 +107,7 @@ internal class FaceExtras
             if (v2)
             {
                 var parts = fields[5].Split(',');
-                for (int i = 0; i < 8 && i < parts.Length; i++) extras.Colors[i] = HudColors.Clean(parts[i]);
+                for (int i = 0; i < HudColors.Count && i < parts.Length; i++) extras.Colors[i] = HudColors.Clean(parts[i]);
             }
             return extras;
         }

@@ -250,13 +250,13 @@ namespace Customizations {
 
         internal void SectionOpened(CharacterCreator c, int p) {
             // Only the active editor's sections 0..3 change the part.
-            if (c != null && c == creator && p >= 0 && p < 4) Select(p);
+            if (c != null && c == creator && p >= 0 && p < FaceExtras.Parts) Select(p);
         }
 
         private void SelectStep(int dir) {
             // Max(0, part) treats an unset part (-1) as 0, and +4 keeps the modulo non-negative
             // when stepping back. Example: part 0, dir -1 gives (0 - 1 + 4) % 4 = 3.
-            int p = (Mathf.Max(0, part) + dir + 4) % 4;
+            int p = (Mathf.Max(0, part) + dir + FaceExtras.Parts) % FaceExtras.Parts;
             Select(p);
         }
 
@@ -299,7 +299,7 @@ namespace Customizations {
             if (!PartEditable()) return;
             PartTweak e = EditPart();
             // Size is kept between 0.2x and 3x.
-            e.Scale = Mathf.Clamp(e.Scale * mult, 0.2f, 3f);
+            e.Scale = Mathf.Clamp(e.Scale * mult, FaceExtras.MinScale, FaceExtras.MaxScale);
             Changed();
         }
 
@@ -323,7 +323,7 @@ namespace Customizations {
         private List<int> AdjustableByLayer(FaceExtras e) {
             // Body parts are left out, so layer numbers and moves count only the parts that can be
             // edited.
-            return Enumerable.Range(0, 4).Where(i => !FaceApply.IsBodyPart(equipper, i)).OrderBy(i => e.Tweaks[i].Order).ToList();
+            return Enumerable.Range(0, FaceExtras.Parts).Where(i => !FaceApply.IsBodyPart(equipper, i)).OrderBy(i => e.Tweaks[i].Order).ToList();
         }
 
         private void MoveLayer(int dir) {
@@ -334,15 +334,11 @@ namespace Customizations {
             int j = i + dir;
             // At either end of the list, or when the part isn't in it, nothing moves.
             if (i < 0 || j < 0 || j >= parts.Count) return;
-            int o = parts[j];
             PartTweak mine = e.Tweaks[part];
-            PartTweak other = e.Tweaks[o];
+            PartTweak other = e.Tweaks[parts[j]];
             // Swaps only the two Order values. The others keep theirs, so gaps or duplicates in
             // Order carry over.
-            int t = other.Order;
-            int tj = e.Tweaks[part].Order;
-            mine.Order = t;
-            other.Order = tj;
+            (mine.Order, other.Order) = (other.Order, mine.Order);
             Changed();
         }
 
@@ -379,7 +375,7 @@ namespace Customizations {
             // Only the colours carry over; every part tweak starts fresh.
             if (prev != null) Array.Copy(prev.Colors, e.Colors, e.Colors.Length);
             FaceStore.Set(f, e);
-            for (int i = 0; i < 4; i++) PutBack(i);
+            for (int i = 0; i < FaceExtras.Parts; i++) PutBack(i);
             Changed();
         }
 
@@ -399,7 +395,7 @@ namespace Customizations {
             // Unlike AdjustableByLayer, this includes body parts, and afterwards Order is
             // renumbered 0..3. Example: p = 1 is inserted after the one index below it, at
             // position 1, whatever the others' order.
-            List<int> rest = Enumerable.Range(0, 4).Where(i => i != p).OrderBy(i => e.Tweaks[i].Order).ToList();
+            List<int> rest = Enumerable.Range(0, FaceExtras.Parts).Where(i => i != p).OrderBy(i => e.Tweaks[i].Order).ToList();
             rest.Insert(rest.Count(i => i < p), p);
             for (int i = 0; i < rest.Count; i++) e.Tweaks[rest[i]].Order = i;
         }
@@ -826,10 +822,8 @@ namespace Customizations {
             // by that scale so the button's size in root's units is w x h. Example: h 20, doneH 40
             // and DONE at scale 1 give scale 0.5, and w 97 becomes sizeDelta 194 x 40.
             rt.localScale = doneRt.localScale * k;
-            {
-                float us = Mathf.Abs(rt.localScale.y) > 1e-6f ? Mathf.Abs(rt.localScale.y) : 1f;
-                rt.sizeDelta = new Vector2(w / us, h / us);
-            }
+            float us = Mathf.Abs(rt.localScale.y) > 1e-6f ? Mathf.Abs(rt.localScale.y) : 1f;
+            rt.sizeDelta = new Vector2(w / us, h / us);
 
             Button b = go.GetComponent<Button>();
             // A fresh event drops the persistent listeners copied from DONE, so a clone never runs
@@ -855,11 +849,10 @@ namespace Customizations {
             foreach (LayoutGroup lg in go.GetComponentsInChildren<LayoutGroup>(true))
                 UnityEngine.Object.DestroyImmediate(lg);
 
-            float us2 = Mathf.Abs(rt.localScale.y) > 1e-6f ? Mathf.Abs(rt.localScale.y) : 1f;
             // Text children are inset by 16% and 14% of the button height, in the clone's unscaled
             // units.
-            float pxH = h / us2 * 0.16f;   // labels never touch a button's edge
-            float pxW = h / us2 * 0.14f;
+            float pxH = h / us * 0.16f;   // labels never touch a button's edge
+            float pxW = h / us * 0.14f;
             foreach (var child in go.GetComponentsInChildren<RectTransform>(true)) {
                 if (child == rt) continue;
                 bool isText = child.GetComponent<TMP_Text>() != null ||
@@ -874,14 +867,14 @@ namespace Customizations {
                 t.alignment = TextAlignmentOptions.Center;
                 t.margin = Vector4.zero;
                 t.text = text;
-                FitText(t, h / us2 * 0.6f);
+                FitText(t, h / us * 0.6f);
             }
             foreach (UnityEngine.UI.Text t in go.GetComponentsInChildren<UnityEngine.UI.Text>(true)) {
                 t.text = text;
                 t.alignment = TextAnchor.MiddleCenter;
                 t.resizeTextForBestFit = true;
                 t.resizeTextMinSize = 1;
-                t.resizeTextMaxSize = Mathf.Max(1, Mathf.Min(t.fontSize, Mathf.RoundToInt(h / us2 * 0.62f)));
+                t.resizeTextMaxSize = Mathf.Max(1, Mathf.Min(t.fontSize, Mathf.RoundToInt(h / us * 0.62f)));
             }
             rt.SetParent(root, false);
             rt.localPosition = new Vector3(x, -y, 0f);
@@ -889,7 +882,7 @@ namespace Customizations {
 
             // auto-size may shrink labels inside their buttons but never grow them past the fit
             foreach (TMP_Text t in go.GetComponentsInChildren<TMP_Text>(true)) {
-                FitText(t, h / us2 * 0.6f);
+                FitText(t, h / us * 0.6f);
                 float fit = t.fontSize;
                 t.enableAutoSizing = true;
                 t.fontSizeMin = 1;

@@ -76,7 +76,7 @@ internal class HudDemo : MonoBehaviour
         public int maxAmmo = 3;
         public float reloadTime = 1.5f;
         public float shotEvery = 0.3f;
-        public float damage = 55f;
+        public float damage = BaseDamage;
         public float bulletSpeed = 55f;
     }
 
@@ -837,15 +837,12 @@ internal class HudDemo : MonoBehaviour
             FollowFace();
         }
 
-        var cadence = P.shotEvery;
-        var animation = ringAnim;
-
         shotTimer -= dt;
         if (!reloading && ammo > 0 && shotTimer <= 0f)
         {
             Fire(false);
             ammo -= 1;
-            shotTimer = cadence;
+            shotTimer = P.shotEvery;
             kick = 1f;
             if (ammo <= 0)
             {
@@ -861,10 +858,10 @@ internal class HudDemo : MonoBehaviour
         if (enemyIn >= 0f) { enemyIn -= dt; if (enemyIn < 0f) Fire(true); }
 
         // The reload ring shows while the magazine is empty.
-        if (animation != null)
+        if (ringAnim != null)
         {
-            if (ammo <= 0) { if (animation.currentState != CurveAnimationUse.In) animation.PlayIn(); }
-            else if (animation.currentState != CurveAnimationUse.Out) animation.PlayOut();
+            if (ammo <= 0) { if (ringAnim.currentState != CurveAnimationUse.In) ringAnim.PlayIn(); }
+            else if (ringAnim.currentState != CurveAnimationUse.Out) ringAnim.PlayOut();
         }
         // reloadTime is never zero. Example: a 1.5 s reload with 0.5 s left gives a fill of 0.67.
         if (gameRing != null) gameRing.fillAmount = (P.reloadTime - reloadCounter) / P.reloadTime;
@@ -1115,7 +1112,7 @@ internal class HudDemo : MonoBehaviour
                     tickTimer -= step;
                     var down = ammo < shown;
                     shown += down ? -1 : 1;
-                    punch = Mathf.Max(punch, down ? 0.25f : 0.225f);
+                    punch = Mathf.Max(punch, down ? AmmoNumberDisplay.ShotPunch : AmmoNumberDisplay.ReloadPunch * 0.5f);
                     SetAmmoText();
                 }
             }
@@ -1124,8 +1121,8 @@ internal class HudDemo : MonoBehaviour
 
         // The empty state fades in or out over 0.1 s.
         var target = shown <= 0 ? 1f : 0f;
-        colorT = Mathf.MoveTowards(colorT, target, dt * 10f);
-        punch *= Mathf.Exp(-14f * dt);
+        colorT = Mathf.MoveTowards(colorT, target, dt * AmmoNumberDisplay.ColorSpeed);
+        punch *= Mathf.Exp(-AmmoNumberDisplay.PunchDecay * dt);
         // The punch snaps to zero once it is tiny.
         if (punch < 0.002f) punch = 0f;
         var scale = 1f + punch;
@@ -1161,7 +1158,7 @@ internal class HudDemo : MonoBehaviour
         if (!visible || popFrac < 0.001f) { if (ring.enabled) ring.enabled = false; return; }
         if (!ring.enabled) ring.enabled = true;
         ring.fillAmount = gameRing.fillAmount;
-        var diameter = P.blockHeight * 2f * CustomizationsPlugin.FontSize.Value * 1.35f * CustomizationsPlugin.RingSize.Value;
+        var diameter = P.blockHeight * 2f * CustomizationsPlugin.FontSize.Value * AmmoNumberDisplay.RingPerFont * CustomizationsPlugin.RingSize.Value;
         // The size is assigned only when it changes.
         if (ringRt.sizeDelta.x != diameter) ringRt.sizeDelta = new Vector2(diameter, diameter);
         ringRt.localScale = new Vector3(popFrac, popFrac, 1f);
