@@ -67,7 +67,7 @@ namespace Customizations
             // Destroyed bars compare equal to null in Unity. They are pruned only once more than
             // 64 bars are tracked.
             if (bars.Count > 64)
-                foreach (var k in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(bars.Keys, k => k == null)))
+                foreach (var k in bars.Keys.Where(k => k == null).ToList())
                     bars.Remove(k);
         }
 
@@ -92,9 +92,9 @@ namespace Customizations
             // With no overlay this fallback is never painted, because Set skips a null image.
             bar.whiteC = hb.white != null ? hb.white.color : Color.white;
             // Every other image of the bar that isn't the fill, the overlay or under them.
-            bar.back = System.Linq.Enumerable.Where(hb.GetComponentsInChildren<UnityEngine.UI.Image>(true),
+            bar.back = hb.GetComponentsInChildren<UnityEngine.UI.Image>(true).Where(
                 i => i != hb.hp && i != hb.white && !Under(i.transform, hb.hp) && !Under(i.transform, hb.white)).ToArray();
-            bar.backC = System.Linq.Enumerable.Select(bar.back, i => i.color).ToArray();
+            bar.backC = bar.back.Select(i => i.color).ToArray();
             bars[hb] = bar;
             // Logged once, for the first bar this component sees.
             if (!logged)

@@ -68,13 +68,13 @@ namespace Customizations
             "AMMO", "RING", "BAR", "BAR BACK", "BAR DEPLETE", "HEALTH", "DAMAGE", "HEALING"
         };
 
-        private static bool Offers(ValueTuple<string, string>[] list, string token)
+        private static bool Offers((string, string)[] list, string token)
         {
             foreach (var e in list) if (e.Item2 == token) return true;
             return false;
         }
 
-        private static int Home(ValueTuple<string, string>[] list)
+        private static int Home((string, string)[] list)
         {
             for (int i = 0; i < list.Length; i++) if (list[i].Item1 == DefaultName) return i;
             return 0;
