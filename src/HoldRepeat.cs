@@ -18,14 +18,19 @@ internal class HoldRepeat : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
     public void OnPointerDown(PointerEventData e)
     {
         if (e.button != PointerEventData.InputButton.Left) return;
-        var b = GetComponent<Button>();
         // A disabled button neither fires nor repeats.
-        if (b != null && !b.interactable) return;
+        if (Disabled()) return;
         held = true;
         // The first repeat comes after 0.35 s, then every 0.05 s, about 20 per second. Unscaled
         // time keeps this working when the time scale is 0.
         next = Time.unscaledTime + 0.35f;
         action?.Invoke();
+    }
+
+    private bool Disabled()
+    {
+        var b = GetComponent<Button>();
+        return b != null && !b.interactable;
     }
 
     public void OnPointerUp(PointerEventData e) => held = false;
@@ -38,9 +43,8 @@ internal class HoldRepeat : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
     private void Update()
     {
         if (!held || Time.unscaledTime < next) return;
-        var b = GetComponent<Button>();
         // A button disabled while held stops repeating, as a disabled one never starts.
-        if (b != null && !b.interactable) { held = false; return; }
+        if (Disabled()) { held = false; return; }
         next = Time.unscaledTime + 0.05f;
         action?.Invoke();
     }
